@@ -1,0 +1,8 @@
+using System;
+
+namespace IxroTia.Utilites
+{
+	//	Code Coverage
+	[AttributeUsage(AttributeTargets.All)]
+	public class CoverageExcludeAttribute : Attribute { }
+}

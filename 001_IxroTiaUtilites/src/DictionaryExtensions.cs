@@ -1,0 +1,23 @@
+using System;
+using System.Collections.Generic;
+
+namespace IxroTia.Utilites
+{
+    public static class DictionaryExtensions {
+        /// <summary>
+        /// A null target throws ArgumentNullException. A null key still throws from ContainsKey.
+        /// </summary>
+        public static void AddOrUpdate<TKey, TValue>(this Dictionary<TKey, TValue> target, TKey key, TValue value)
+        {
+            if (target == null) {
+                throw new ArgumentNullException(nameof(target));
+            }
+
+            if (target.ContainsKey(key)) {
+                target[key] = value;
+            } else {
+                target.Add(key, value);
+            }
+        }
+    }
+}

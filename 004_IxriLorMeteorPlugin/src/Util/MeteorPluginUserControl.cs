@@ -1,0 +1,13 @@
+using System.Windows.Controls;
+
+namespace IxriLor.MeteorPlugin.Util
+{
+    public class MeteorPluginUserControl : UserControl
+    {
+        /// <summary>
+        /// Cast throws InvalidCastException if DataContext is set to anything but a Plugin; a null
+        /// DataContext yields null.
+        /// </summary>
+        public Plugin Plugin => (Plugin) DataContext;
+    }
+}
