@@ -35,7 +35,7 @@ namespace LorraNia
 
         /// <summary>
         /// Entries above the Options block are plain parameter names. An Options entry may take the
-        /// form "source&gt;label", and some labels end in ":OnOff"; they are kept as written, and
+        /// form "source&gt;label", and a label may end in "#OnOff", the type that ManikinService reads after "#", and
         /// entries without '&gt;' are plain names too.
         /// </summary>
         private string[]?    _parametersAsEvents = 
@@ -337,26 +337,26 @@ namespace LorraNia
             "xrayDisplayed",
 
             // Options
-            "airwayDecreasedCervicalRangeOfMotion>DecrCROM:OnOff",
-            "airwayLaryngospasm>Laryngospasm:OnOff",
-            "airwayLeftLungDecreasedCompliance>LtLungCompl:OnOff",
-            "airwayLeftLungResistance>LtLungResist:OnOff",
-            "airwayObstructionUpper>AirwayObstr:OnOff",
-            "airwayPharyngealObstruction>PharyngEdema:OnOff",
-            "airwayResistance>Bilat Lung Resist:OnOff",
-            "airwayRightLungDecreasedCompliance>RtLungCompl:OnOff",
-            "airwayRightLungResistance>RtLungResist:OnOff",
-            "airwayStomachDecompression>StomachDecompr:OnOff",
-            "airwayTongueEdema>TongueEdema:OnOff",
-            "airwayTrismus>Trismus:OnOff",
+            "airwayDecreasedCervicalRangeOfMotion>DecrCROM#OnOff",
+            "airwayLaryngospasm>Laryngospasm#OnOff",
+            "airwayLeftLungDecreasedCompliance>LtLungCompl#OnOff",
+            "airwayLeftLungResistance>LtLungResist#OnOff",
+            "airwayObstructionUpper>AirwayObstr#OnOff",
+            "airwayPharyngealObstruction>PharyngEdema#OnOff",
+            "airwayResistance>Bilat Lung Resist#OnOff",
+            "airwayRightLungDecreasedCompliance>RtLungCompl#OnOff",
+            "airwayRightLungResistance>RtLungResist#OnOff",
+            "airwayStomachDecompression>StomachDecompr#OnOff",
+            "airwayTongueEdema>TongueEdema#OnOff",
+            "airwayTrismus>Trismus#OnOff",
             "capillaryPACO2>capPaCO2",
             "capillaryPAO2>capPaO2",
             "doubleVesProbability",
             "ecgNoise1Procent>ECG Noise 1 %",
             "ecgNoise2Procent>ECG Noise 2 %",
             "patientAge",
-            "pneumothoraxLeft>LtPneumo:OnOff",
-            "pneumothoraxRight>RtPneumo:OnOff",
+            "pneumothoraxLeft>LtPneumo#OnOff",
+            "pneumothoraxRight>RtPneumo#OnOff",
             "weight>Wt."
         ];
 

@@ -5,17 +5,17 @@ namespace MeteorClient.JsonModels
     /// <summary>
     /// Height and width are doubles and may each be null independently.
     /// </summary>
-    public class Resolution
+    public class VideoCapability
     {
         /// <summary>
-        /// Initializes a new instance of the Resolution class.
+        /// Initializes a new instance of the VideoCapability class.
         /// </summary>
-        public Resolution() { }
+        public VideoCapability() { }
 
         /// <summary>
-        /// Initializes a new instance of the Resolution class.
+        /// Initializes a new instance of the VideoCapability class.
         /// </summary>
-        public Resolution(double? height = default(double?), double? width = default(double?))
+        public VideoCapability(double? height = default(double?), double? width = default(double?))
         {
             Height = height;
             Width = width;

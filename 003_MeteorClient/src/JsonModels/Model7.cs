@@ -7,17 +7,17 @@ namespace MeteorClient.JsonModels
     /// Key is required; default and private are JSON keywords mapped to C# names that avoid the
     /// reserved words.
     /// </summary>
-    public class Model8
+    public class Model7
     {
         /// <summary>
-        /// Initializes a new instance of the Model8 class.
+        /// Initializes a new instance of the Model7 class.
         /// </summary>
-        public Model8() { }
+        public Model7() { }
 
         /// <summary>
-        /// Initializes a new instance of the Model8 class.
+        /// Initializes a new instance of the Model7 class.
         /// </summary>
-        public Model8(string key, string defaultProperty = default(string), double? sort = default(double?), bool? privateProperty = default(bool?))
+        public Model7(string key, string defaultProperty = default(string), double? sort = default(double?), bool? privateProperty = default(bool?))
         {
             Key = key;
             DefaultProperty = defaultProperty;

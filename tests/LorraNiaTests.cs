@@ -1,0 +1,87 @@
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using LorraNia;
+using Xunit;
+
+namespace Tests
+{
+    public class LorraNiaTests
+    {
+        private static IDictionary<string, string> EmbeddedStrings()
+        {
+            using var stream = typeof(SR).Assembly.GetManifestResourceStream("LorraNia.Locales.en_US.Lleap.properties");
+            using var reader = new StreamReader(stream!);
+            return reader.ReadToEnd().Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0 && !l.StartsWith("#"))
+                .ToDictionary(l => "Lleap." + l.Substring(0, l.IndexOf('=')), l => l.Substring(l.IndexOf('=') + 1));
+        }
+
+        [Fact]
+        public void L1_EmbeddedStringsLoadAndFormatNamedPatterns()
+        {
+            var changed = new List<string>();
+            PropertyChangedEventHandler handler = (s, e) => changed.Add(e.PropertyName);
+            SR.NotifiableLleap.PropertyChanged += handler;
+            try { SR.LoadStrings(EmbeddedStrings()); }
+            finally { SR.NotifiableLleap.PropertyChanged -= handler; }
+
+            Assert.Contains("PluginDisplayName", changed);
+            Assert.Equal("Video Recording", SR.Lleap.PluginDisplayName);
+            Assert.Equal(SR.Lleap.PluginDisplayName, SR.NotifiableLleap.PluginDisplayName);
+            Assert.Equal("Up to 4 inputs can be selected", SR.Lleap.MaxInputsAllowed(4));
+            Assert.Equal("Mute on", SR.Lleap.ParamBoolTruePattern("Mute"));
+            Assert.Equal("Hr: 72", SR.Lleap.ParamIntPattern("Hr", 72));
+            // Every property of LleapStrings has a text.
+            Assert.DoesNotContain(SR.Lleap.Strings, kv => kv.Value.StartsWith("Lleap."));
+        }
+
+        [Fact]
+        public void L1_MissingKeysFallBackOrThrow()
+        {
+            Assert.Equal("Lleap.NoSuchKey", SR.Lleap.LocalizeKnownKey("NoSuchKey"));
+            SR.LoadStrings(new Dictionary<string, string> { { "Lleap.X", "x" } });
+            var ex = Assert.Throws<System.Exception>(() => SR.Lleap.UnsafeLocalizeKnownKey("NoSuchKey"));
+            Assert.Contains("Lleap.NoSuchKey", ex.Message);
+        }
+
+        [Fact]
+        public void L1_FormatNamedKeepsEscapedBracesAndFormats()
+        {
+            SR.LoadStrings(new Dictionary<string, string>
+            {
+                { "Lleap.Esc", "{{name}} is {name}" },
+                { "Lleap.Fmt", "{value:0.0}" },
+            });
+            Assert.Equal("{name} is Hr", SR.Lleap.LocalizeKnownMethod("Esc", new { name = "Hr" }));
+            Assert.Equal("1.5", SR.Lleap.LocalizeKnownMethod("Fmt", new { value = 1.5 }).Replace(',', '.'));
+            Assert.Throws<System.FormatException>(() => SR.Lleap.LocalizeKnownMethod("Fmt", new { other = 1 }));
+        }
+
+        [Fact]
+        public void L2_LleapConfigDefaultsAndOverrides()
+        {
+            var config = new LleapConfig();
+            Assert.Equal(10, config.UpdateTimerIntervalSeconds);
+            Assert.Equal(LleapConfig.PauseSimulationParameterName, config.ParametersAsEvents[0]);
+            Assert.Contains("pneumothoraxLeft>LtPneumo#OnOff", config.ParametersAsEvents);
+            Assert.Contains("heartRate>Hr", config.ParametersToRecord);
+
+            config.ParametersAsEvents = null;
+            Assert.NotEmpty(config.ParametersAsEvents);
+            config.ParametersAsEvents = new string[0];
+            Assert.Empty(config.ParametersAsEvents);
+
+            config.ParametersToRecord = new[] { "pH" };
+            Assert.Equal(new[] { "pH" }, config.ParametersToRecord);
+            config.ParametersToRecord = null;
+            Assert.Contains("pH", config.ParametersToRecord);
+
+            var defaults = config.RelatedParameters;
+            config.RelatedParameters = new[] { new[] { "a", "b" } };
+            Assert.Single(config.RelatedParameters);
+            config.RelatedParameters = null;
+            Assert.Same(defaults, config.RelatedParameters);
+        }
+    }
+}
