@@ -170,7 +170,7 @@ namespace IxroTia.Utilites
                     _initialized = true;
 
                     var searchPaths = SearchPathsProvider.GetSearchPaths<LogConfigSearchPathProvider>().ToArray();
-                    var assemblyPath = Path.GetDirectoryName(typeof (Log).Assembly.CodeBase.Substring(8)) ?? "";
+                    var assemblyPath = Path.GetDirectoryName(new Uri(typeof (Log).Assembly.CodeBase).LocalPath) ?? "";
                     string logConfigPath = null;
                     var logConfigSearchPaths = new List<string>(searchPaths.Length);
 

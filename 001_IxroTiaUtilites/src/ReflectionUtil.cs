@@ -502,9 +502,8 @@ namespace IxroTia.Utilites
 			
 			// For supporting reflective search all possible DLL's.
 			var localPath = Path.GetDirectoryName(typeof(ReflectionUtil).Assembly.CodeBase);
-			// CodeBase is a URI, so the directory name still starts with the scheme text; the
-			// first six characters are cut to get a path that Directory.EnumerateFiles accepts.
-			var localDirectory = localPath.Substring(6);	// Strip leading 'file://'
+			// CodeBase is a URI; its local path is the folder that Directory.EnumerateFiles takes.
+			var localDirectory = Path.GetDirectoryName(new Uri(typeof(ReflectionUtil).Assembly.CodeBase).LocalPath);
 
 			StringBuilder logLines = new StringBuilder(1024);
 			

@@ -44,6 +44,10 @@ namespace IxroTia.Utilites
 			throw new NotSupportedException("UnaryDictionary wraps a single item and cannot be cleared.");
 		}
 
+		public bool Contains(KeyValuePair<TKey, TValue> item) {
+			return EqualityComparer<TKey>.Default.Equals(_key, item.Key) && EqualityComparer<TValue>.Default.Equals(_value, item.Value);
+		}
+
 		public void CopyTo(KeyValuePair<TKey, TValue>[] array, int arrayIndex) {
 			if (array == null) {
 				throw new ArgumentNullException("array", "Cannot copy to a null array.");

@@ -1,0 +1,18 @@
+using System;
+
+namespace IxroTia.Utilites
+{
+    public static class ArrayUtil
+    {
+        /// <summary>
+        /// A new array of the first length items; the array itself when it has exactly that many.
+        /// </summary>
+        public static T[] Shrink<T>(T[] array, int length)
+        {
+            if (array.Length == length) return array;
+            var result = new T[length];
+            Array.Copy(array, result, length);
+            return result;
+        }
+    }
+}

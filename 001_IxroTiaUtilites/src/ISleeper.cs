@@ -1,0 +1,10 @@
+using System;
+
+namespace IxroTia.Utilites
+{
+    public interface ISleeper
+    {
+        void Sleep(TimeSpan sleepTimeSpan);
+        void Wakeup();
+    }
+}
