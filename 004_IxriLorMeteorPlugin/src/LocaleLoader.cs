@@ -22,7 +22,7 @@ namespace IxriLor.MeteorPlugin {
         }
 
         private static string GetPropertiesText() {
-            var locationToLook = Path.Combine(ReflectionUtil.LocalPath(typeof(LocaleLoader).Assembly), "Lleap.properties");
+            var locationToLook = Path.Combine(Path.GetDirectoryName(ReflectionUtil.LocalPath(typeof(LocaleLoader).Assembly)), "Lleap.properties");
             // A Lleap.properties file beside the plug-in assembly takes priority; otherwise the
             // embedded en_US strings are used.
             if (!File.Exists(locationToLook)) {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -16,7 +17,7 @@ namespace IxriLor.MeteorPlugin
     /// thread sends the queues on each interval. The class also drives the start and stop of
     /// recordings and the upload of debrief files.
     /// </summary>
-    public class ManikinService : ISessionLogWriter
+    public class ManikinService
     {
         /// <summary>
         /// Parsed form of one configured parameter entry, keyed elsewhere by its internal name.
@@ -158,6 +159,7 @@ namespace IxriLor.MeteorPlugin
             Log.Info(this, "Setting up parameters");
             SetupParametersStats();
             SetupParametersEventsFromParameters();
+            SetupEventsReal();
             SetupLogHandler();
             Log.Info(this, "Done setting up parameters");
         }

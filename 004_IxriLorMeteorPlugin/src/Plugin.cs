@@ -40,6 +40,8 @@ namespace IxriLor.MeteorPlugin {
             // The plugin is subscribed to the shared service instance, so the view follows its
             // Recording state.
             MeteorService.Instance.PropertyChanged += OnServicePropertyChanged;
+            MeteorService.Instance.CaptureHostInUse += OnCaptureHostInUse;
+            MeteorService.Instance.CaptureHostInSession += OnCaptureHostInSession;
         }
 
         public void SetupParameters()

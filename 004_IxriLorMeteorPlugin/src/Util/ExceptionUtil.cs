@@ -14,21 +14,7 @@ namespace IxriLor.MeteorPlugin.Util
 		/// </summary>
 		public static Exception Rethrow( Exception ex, string message )
 		{
-			// A null argument becomes a placeholder exception so the returned wrapper still
-			// carries an inner exception.
-			if( ex == null )
-				ex = new Exception( "Error rethrowing exception because original exception is <null>.");
-			
-			try
-			{
-				// This needs a public (string, Exception) constructor on the original type; types
-				// without one land in the catch and become a plain Exception.
-				return (Exception) Activator.CreateInstance( ex.GetType(), message, ex );
-			}
-			catch( Exception )
-			{
-				return new Exception( message, ex );
-			}
+			return IxroTia.Utilites.ExceptionUtil.Rethrow( ex, message );
 		}
 		
 		
@@ -40,20 +26,7 @@ namespace IxriLor.MeteorPlugin.Util
 		/// </summary>
 		public static Exception Rethrow( Exception ex, string message, params object[] args )
 		{
-			string msg;
-			
-			try
-			{
-				// Mismatched braces or too few args make Format throw; the raw template and that
-				// error are kept in the message instead.
-				msg = string.Format( message, args );
-			}
-			catch( Exception ex2 )
-			{
-				msg = message + "\r\n\r\nAn error occurred filling in exception message details:\r\n\r\n" + ex2;
-			}
-			
-			return Rethrow( ex, msg );
+			return IxroTia.Utilites.ExceptionUtil.Rethrow( ex, message, args );
 		}
 
 
