@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.IO;
-using System.Linq;
 using LorraNia;
 using Xunit;
 
@@ -9,13 +7,9 @@ namespace Tests
 {
     public class LorraNiaTests
     {
-        private static IDictionary<string, string> EmbeddedStrings()
-        {
-            using var stream = typeof(SR).Assembly.GetManifestResourceStream("LorraNia.Locales.en_US.Lleap.properties");
-            using var reader = new StreamReader(stream!);
-            return reader.ReadToEnd().Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0 && !l.StartsWith("#"))
-                .ToDictionary(l => "Lleap." + l.Substring(0, l.IndexOf('=')), l => l.Substring(l.IndexOf('=') + 1));
-        }
+        /// <summary>The plug-in loads the strings at start through its LocaleLoader.</summary>
+        internal static void LoadAsThePluginDoes() =>
+            typeof(IxriLor.MeteorPlugin.PluginConfig).Assembly.GetType("IxriLor.MeteorPlugin.LocaleLoader").GetMethod("Load").Invoke(null, null);
 
         [Fact]
         public void L1_EmbeddedStringsLoadAndFormatNamedPatterns()
@@ -23,7 +17,7 @@ namespace Tests
             var changed = new List<string>();
             PropertyChangedEventHandler handler = (s, e) => changed.Add(e.PropertyName);
             SR.NotifiableLleap.PropertyChanged += handler;
-            try { SR.LoadStrings(EmbeddedStrings()); }
+            try { LoadAsThePluginDoes(); }
             finally { SR.NotifiableLleap.PropertyChanged -= handler; }
 
             Assert.Contains("PluginDisplayName", changed);

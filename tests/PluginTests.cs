@@ -18,8 +18,7 @@ namespace Tests
     {
         private static MeteorService Meteor => PluginHost.Meteor;
 
-        private static void LoadLocale() =>
-            typeof(PluginConfig).Assembly.GetType("IxriLor.MeteorPlugin.LocaleLoader").GetMethod("Load").Invoke(null, null);
+        private static void LoadLocale() => LorraNiaTests.LoadAsThePluginDoes();
 
         [Fact]
         public void P1_ConfigWithStablePluginIdAndLocaleStrings()

@@ -34,6 +34,9 @@ namespace Tests
                 {
                     Log.Warn(this, "{0} of {1}", text, 2);
                     Assert.True(buffer.HasText(text + " of 2"));
+                    // A pattern that does not fit its arguments is logged as it is, not thrown.
+                    Log.Warn(this, new IOException("disk"), "{0} {1} " + text, "only one");
+                    Assert.True(buffer.HasText("{0} {1} " + text + ": only one"));
                 }
             }
             finally { Console.SetOut(previous); }
@@ -42,8 +45,6 @@ namespace Tests
             var file = Path.Combine(Log.LogPath, "Debug.log");
             using (var reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
                 Assert.Contains(text, reader.ReadToEnd());
-            // A pattern that does not fit its arguments is logged as it is, not thrown.
-            Log.Warn(this, "{0} {1}", "only one");
         }
 
         private class Settings : ConfigBase
