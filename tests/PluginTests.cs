@@ -177,6 +177,34 @@ namespace Tests
             Assert.DoesNotContain("Reloaded", log);
         }
 
+        [Fact]
+        public void P7_StatsRecordRelatedGroupsAndBackfillASkippedSecond()
+        {
+            var server = PluginHost.Server;
+            var manikinService = PluginHost.ManikinService;
+            var manikin = PluginHost.Manikin;
+            var sessionId = PluginHost.StartRecording();
+
+            manikin.GetParameter("DAP").ObjectValue = 80.0;
+            manikin.GetParameter("SAP").ObjectValue = 120.0;
+            PluginHost.Wait(() => Meteor.RecordingSeconds >= 3);
+            var second = Meteor.RecordingSeconds;
+            manikin.GetParameter("SAP").ObjectValue = 130.0;
+            Thread_Sleep(2500);
+            Meteor.StopCurrentRecordingSession().GetAwaiter().GetResult();
+
+            var stats = System.Xml.Linq.XDocument.Parse(Encoding.UTF8.GetString(server.Files[sessionId]["SESSION_LOG/SessionLog.xml"]))
+                .Descendants("stat").ToList();
+            // SAP's change records its whole group, DAP and MAP with it.
+            var changed = stats.Single(s => (string)s.Attribute("pat_time") == second.ToString() && s.Attribute("abpsys") != null);
+            Assert.Equal("130.00", (string)changed.Attribute("abpsys"));
+            Assert.Equal("80.00", (string)changed.Attribute("abpdia"));
+            Assert.NotNull(changed.Attribute("abpmean"));
+            // The second before a gap gets the last value again.
+            var backfill = stats.Single(s => (string)s.Attribute("pat_time") == (second - 1).ToString());
+            Assert.Equal("120.00", (string)backfill.Attribute("abpsys"));
+        }
+
         private static void Thread_Sleep(int milliseconds) => System.Threading.Thread.Sleep(milliseconds);
 
         [Fact]

@@ -7,7 +7,5 @@ namespace IxroTia.Utilites
     {
         public string Name { get; set; }
         public object Value { get; set; }
-
-        public override string ToString() => Name + "=" + Value;
     }
 }

@@ -10,10 +10,7 @@ namespace MeteorClient
         public ClientException(string api, Exception inner)
             : base(api + ": " + inner?.Message, inner)
         {
-            Api = api;
         }
-
-        public string Api { get; }
     }
 
     /// <summary>

@@ -21,7 +21,8 @@ namespace IxroTia.Utilites.Json
         /// <summary>
         /// Copies the top-level properties of source (a parsed JSON object or any other object)
         /// into target under toKey(name), replacing existing entries. JSON values become their
-        /// plain .NET values; nested objects and arrays stay JSON tokens.
+        /// plain .NET values; nested objects and arrays stay JSON tokens. JSON that is not an
+        /// object adds nothing.
         /// </summary>
         public static void AddObjectPropertiesToDictionary(this object source, IDictionary<string, object> target, Func<string, string> toKey)
         {
@@ -32,6 +33,7 @@ namespace IxroTia.Utilites.Json
                     target[toKey(property.Name)] = property.Value is JValue value ? value.Value : property.Value;
                 return;
             }
+            if (source is JToken) return;
             foreach (var property in source.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
             {
                 if (property.GetIndexParameters().Length == 0)

@@ -14,7 +14,5 @@ namespace IxroTia.Utilites.ProcessorFramework
         {
             if (ex != null) ex.Data[LoggedKey] = true;
         }
-
-        public static bool IsLogged(Exception ex) => ex != null && ex.Data[LoggedKey] is true;
     }
 }

@@ -36,7 +36,15 @@ namespace IxriLor.MeteorPlugin.Views
 
         private async void OnLoaded(object sender, RoutedEventArgs e)
         {
-            var registered = await MeteorService.Instance.LoadSavedToken();
+            var registered = false;
+            try
+            {
+                registered = await MeteorService.Instance.LoadSavedToken();
+            }
+            catch (System.Exception ex)
+            {
+                Log.Error(this, "Reading the saved registration failed.", ex);
+            }
             SelectView(!registered ? SimViews.Registration : MeteorService.Instance.Recording ? SimViews.Recording : SimViews.SelectCaptureNode);
         }
     }
