@@ -148,28 +148,39 @@ namespace Tests
         private static LogElementType Entry(ItemChoiceType type, object item) =>
             new LogElementType { LogItem = new LogItemType { ItemElementName = type, Item = item } };
 
+        /// <summary>
+        /// Records a session while drive plays the host on the manikin, lets the update loop send
+        /// what it queued, stops, and returns the session log the server received.
+        /// </summary>
+        private static string Record(Action<SimulatedManikin, string> drive)
+        {
+            var manikinService = PluginHost.ManikinService;
+            var sessionId = PluginHost.StartRecording();
+            drive(PluginHost.Manikin, sessionId);
+            System.Threading.Thread.Sleep(2500);
+            Meteor.StopCurrentRecordingSession().GetAwaiter().GetResult();
+            return Encoding.UTF8.GetString(PluginHost.Server.Files[sessionId]["SESSION_LOG/SessionLog.xml"]);
+        }
+
         [Fact]
         public void P7_ValuesEventsAndSessionLogReachTheRecording()
         {
             var server = PluginHost.Server;
-            var manikinService = PluginHost.ManikinService;
-            var manikin = PluginHost.Manikin;
-            var sessionId = PluginHost.StartRecording();
+            var log = Record((manikin, sessionId) =>
+            {
+                manikin.GetParameter("heartRate").ObjectValue = 72.0;
+                manikin.AddEventInfo("Laerdal.Event.Defibrillation", "200 J");
+                manikin.GetParameter("EventCountUpdated").ObjectValue = "Laerdal.Event.Defibrillation";
+                manikin.AddToSessionLog(false,
+                    Entry(ItemChoiceType.comment, new CommentType { Value = "Good compressions", CommentType1 = CorrectnessEnum.correct }),
+                    Entry(ItemChoiceType.drugEvent, new DrugEventType { DrugId = "Adrenaline", Dose = "1", Unit = "mg" }));
+                manikin.AddToSessionLog(true, Entry(ItemChoiceType.comment, new CommentType { Value = "Reloaded" }));
 
-            manikin.GetParameter("heartRate").ObjectValue = 72.0;
-            manikin.AddEventInfo("Laerdal.Event.Defibrillation", "200 J");
-            manikin.GetParameter("EventCountUpdated").ObjectValue = "Laerdal.Event.Defibrillation";
-            manikin.AddToSessionLog(false,
-                Entry(ItemChoiceType.comment, new CommentType { Value = "Good compressions", CommentType1 = CorrectnessEnum.correct }),
-                Entry(ItemChoiceType.drugEvent, new DrugEventType { DrugId = "Adrenaline", Dose = "1", Unit = "mg" }));
-            manikin.AddToSessionLog(true, Entry(ItemChoiceType.comment, new CommentType { Value = "Reloaded" }));
+                // Priority-1 entries also become annotations.
+                PluginHost.Wait(() => server.Annotations.TryGetValue(sessionId, out var a) && a.Any(n => (string)n["text"] == "Good compressions"));
+                Assert.DoesNotContain(server.Annotations[sessionId], a => (string)a["text"] == "Adrenaline 1 mg");
+            });
 
-            PluginHost.Wait(() => server.Annotations.TryGetValue(sessionId, out var a) && a.Any(n => (string)n["text"] == "Good compressions"));
-            Assert.DoesNotContain(server.Annotations[sessionId], a => (string)a["text"] == "Adrenaline 1 mg");
-            Thread_Sleep(2500);
-            Meteor.StopCurrentRecordingSession().GetAwaiter().GetResult();
-
-            var log = Encoding.UTF8.GetString(server.Files[sessionId]["SESSION_LOG/SessionLog.xml"]);
             Assert.Contains("hr=\"72.00\"", log);
             Assert.Contains("text=\"Defibrillation 200 J\"", log);
             Assert.Contains("text=\"Good compressions\" type=\"Comment\" priority=\"1\" correct=\"True\"", log);
@@ -180,21 +191,17 @@ namespace Tests
         [Fact]
         public void P7_StatsRecordRelatedGroupsAndBackfillASkippedSecond()
         {
-            var server = PluginHost.Server;
-            var manikinService = PluginHost.ManikinService;
-            var manikin = PluginHost.Manikin;
-            var sessionId = PluginHost.StartRecording();
+            var second = 0;
+            var log = Record((manikin, sessionId) =>
+            {
+                manikin.GetParameter("DAP").ObjectValue = 80.0;
+                manikin.GetParameter("SAP").ObjectValue = 120.0;
+                PluginHost.Wait(() => Meteor.RecordingSeconds >= 3);
+                second = Meteor.RecordingSeconds;
+                manikin.GetParameter("SAP").ObjectValue = 130.0;
+            });
 
-            manikin.GetParameter("DAP").ObjectValue = 80.0;
-            manikin.GetParameter("SAP").ObjectValue = 120.0;
-            PluginHost.Wait(() => Meteor.RecordingSeconds >= 3);
-            var second = Meteor.RecordingSeconds;
-            manikin.GetParameter("SAP").ObjectValue = 130.0;
-            Thread_Sleep(2500);
-            Meteor.StopCurrentRecordingSession().GetAwaiter().GetResult();
-
-            var stats = System.Xml.Linq.XDocument.Parse(Encoding.UTF8.GetString(server.Files[sessionId]["SESSION_LOG/SessionLog.xml"]))
-                .Descendants("stat").ToList();
+            var stats = System.Xml.Linq.XDocument.Parse(log).Descendants("stat").ToList();
             // SAP's change records its whole group, DAP and MAP with it.
             var changed = stats.Single(s => (string)s.Attribute("pat_time") == second.ToString() && s.Attribute("abpsys") != null);
             Assert.Equal("130.00", (string)changed.Attribute("abpsys"));
@@ -204,8 +211,6 @@ namespace Tests
             var backfill = stats.Single(s => (string)s.Attribute("pat_time") == (second - 1).ToString());
             Assert.Equal("120.00", (string)backfill.Attribute("abpsys"));
         }
-
-        private static void Thread_Sleep(int milliseconds) => System.Threading.Thread.Sleep(milliseconds);
 
         [Fact]
         public void P9_DebriefFilesAreDownloadedAndTheLogTypesUploaded()
