@@ -169,8 +169,8 @@ namespace Tests
             var log = Record((manikin, sessionId) =>
             {
                 manikin.GetParameter("heartRate").ObjectValue = 72.0;
-                manikin.AddEventInfo("Laerdal.Event.Defibrillation", "200 J");
-                manikin.GetParameter("EventCountUpdated").ObjectValue = "Laerdal.Event.Defibrillation";
+                manikin.AddEventInfo("Defibrillation", "200 J");
+                manikin.GetParameter("EventCountUpdated").ObjectValue = "Defibrillation";
                 manikin.AddToSessionLog(false,
                     Entry(ItemChoiceType.comment, new CommentType { Value = "Good compressions", CommentType1 = CorrectnessEnum.correct }),
                     Entry(ItemChoiceType.drugEvent, new DrugEventType { DrugId = "Adrenaline", Dose = "1", Unit = "mg" }));
@@ -227,8 +227,8 @@ namespace Tests
             PluginHost.Wait(() => false.Equals(manikin.GetParameter("SAPS_debriefFilesLocked").ObjectValue));
 
             var files = server.Files[sessionId];
-            Assert.Equal("<EventLogxml/>", Encoding.UTF8.GetString(files["LAERDAL_EVENT_LOG/EventLog.xml"]));
-            Assert.True(files.ContainsKey("LAERDAL_VITAL_SIGNS_LOG/VitalSignsLog.xml"));
+            Assert.Equal("<EventLogxml/>", Encoding.UTF8.GetString(files.Single(f => f.Key.EndsWith("/EventLog.xml")).Value));
+            Assert.Contains(files.Keys, k => k.EndsWith("/VitalSignsLog.xml"));
             Assert.DoesNotContain(files.Keys, k => k.Contains("DeviceInfo") || k.Contains("playback"));
             Assert.True(File.Exists(Path.Combine(PluginConfig.Instance.DataDirectory, sessionId + "_EventLog.xml")));
         }

@@ -1,5 +1,5 @@
 // Stand-in for the host's translation of log ids to display text: texts the host registers, else
-// the id made readable ("Laerdal.Event.ChestCompression" gives "Chest Compression").
+// the id made readable ("Event.ChestCompression" gives "Chest Compression").
 using System.Collections.Concurrent;
 using System.Text.RegularExpressions;
 using static LaerdalSimulatorAPI.SessionLog;
