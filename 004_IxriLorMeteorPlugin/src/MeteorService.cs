@@ -130,6 +130,12 @@ namespace IxriLor.MeteorPlugin
         {
             var pluginId = PluginConfig.Instance.PluginGuid.ToString();
             RegistrationCode = await Call(c => c.GetRegistrationToken(pluginId, cancellationToken));
+            if (RegistrationCode == null)
+            {
+                // An unexpected answer carries no code, so there is nothing to wait for.
+                ErrorMessage = Resources.GetRegistrationTokenBadDataErrorMessage;
+                return;
+            }
 
             AppToken token;
             while ((token = await Client.GetAccessToken(pluginId, RegistrationCode, cancellationToken)) == null)

@@ -23,7 +23,7 @@ namespace IxriLor.MeteorPlugin.Views
             try
             {
                 await MeteorService.Instance.Register();
-                Plugin.GoToSelectCaptureNodeView();
+                if (MeteorService.Instance.State == MeteorServiceState.Registered) Plugin.GoToSelectCaptureNodeView();
             }
             catch (Exception ex)
             {
