@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -150,7 +149,7 @@ namespace IxroTia.Utilites
 
         public static bool IsNullOrEmpty(this string text) => string.IsNullOrEmpty(text);
 
-        public static bool IsNullOrEmpty<T>(this IEnumerable<T> items) => items == null || !items.Any();
+        public static bool IsNullOrEmpty<T>(this IEnumerable<T> items) => CollectionUtil.IsNullOrEmpty(items);
 
         #endregion
 
@@ -177,16 +176,13 @@ namespace IxroTia.Utilites
         /// The items' texts joined with the separator; null items show as "null".
         /// </summary>
         public static string ToList<T>(this IEnumerable<T> items, string separator) =>
-            items == null ? "" : string.Join(separator, items.Select(i => i == null ? "null" : i.ToString()));
+            ListUtil.ToList(items, i => i == null ? "null" : i.ToString(), separator);
 
         public static string ToList(object[] items) => items.ToList(", ");
 
         public static string ToCsv(this IEnumerable<string> items) => string.Join(",", items);
 
         public static string ToLines(this IEnumerable<string> items) => string.Join("\r\n", items);
-
-        public static string[] ToStringArray(IEnumerable items) =>
-            items.Cast<object>().Select(i => i == null ? null : i.ToString()).ToArray();
 
         #endregion
 
@@ -195,11 +191,11 @@ namespace IxroTia.Utilites
         /// <summary>
         /// Runs the action on every item at once, unlike LINQ's lazy operators.
         /// </summary>
-        public static void ForEach<T>(this IEnumerable<T> items, Action<T> action)
+        public static void ForEach<T>(this IEnumerable<T> enumerable, Action<T> action)
         {
-            if (items == null) throw new ArgumentNullException(nameof(items));
+            if (enumerable == null) throw new ArgumentNullException(nameof(enumerable));
             if (action == null) throw new ArgumentNullException(nameof(action));
-            foreach (var item in items)
+            foreach (var item in enumerable)
                 action(item);
         }
 

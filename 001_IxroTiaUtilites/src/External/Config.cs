@@ -10,18 +10,18 @@ namespace IxroTia.Utilites.External
     /// </summary>
     public class Config : ConfigBase
     {
-        private readonly string _jsonPath;
+        private readonly JObject _json;
 
         public Config(string jsonPath)
         {
-            _jsonPath = jsonPath;
             LoadFile(jsonPath);
+            _json = File.Exists(jsonPath) ? JObject.Parse(File.ReadAllText(jsonPath)) : new JObject();
         }
 
         /// <summary>
         /// The setting named after the referenced property, or defaultValue. ConfigBase converts
         /// with Convert.ChangeType, which cannot make a Guid from text, so a Guid is parsed from
-        /// the file's text here.
+        /// the file's text, read once when the config is made.
         /// </summary>
         public new T GetValue<T>(Expression<Func<T>> propertyExpression, T defaultValue)
         {
@@ -29,7 +29,7 @@ namespace IxroTia.Utilites.External
                 return base.GetValue(propertyExpression, defaultValue);
 
             var name = ((MemberExpression)propertyExpression.Body).Member.Name;
-            var text = File.Exists(_jsonPath) ? (string)JObject.Parse(File.ReadAllText(_jsonPath))[name] : null;
+            var text = (string)_json.GetValue(name, StringComparison.OrdinalIgnoreCase);
             return Guid.TryParse(text, out var guid) ? (T)(object)guid : defaultValue;
         }
     }

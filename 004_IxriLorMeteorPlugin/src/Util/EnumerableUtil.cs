@@ -35,20 +35,7 @@ namespace IxriLor.MeteorPlugin.Util
         /// </summary>
         public static void ForEach<T>(this IEnumerable<T> enumerable, Action<T> action)
         {
-            if (enumerable == null)
-            {
-                throw new ArgumentNullException(nameof(enumerable));
-            }
-
-            if (action == null)
-            {
-                throw new ArgumentNullException(nameof(action));
-            }
-
-            foreach (var item in enumerable)
-            {
-                action(item);
-            }
+            IxroTia.Utilites.StringUtil.ForEach(enumerable, action);
         }
 
         /// <summary>

@@ -28,7 +28,7 @@ namespace IxriLor.MeteorPlugin.Util
 
         public static string ToCsv(this IEnumerable<string> items) => Utilites.StringUtil.ToCsv(items);
 
-        public static string[] ToStringArray(IEnumerable items) => Utilites.StringUtil.ToStringArray(items);
+        public static string[] ToStringArray(IEnumerable items) => Utilites.ListUtil.ToStringArray(items);
 
         public static string Left(string text, char delimiter) => Utilites.StringUtil.Left(text, delimiter);
 
