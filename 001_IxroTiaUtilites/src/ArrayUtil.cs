@@ -14,5 +14,16 @@ namespace IxroTia.Utilites
             Array.Copy(array, result, length);
             return result;
         }
+
+        /// <summary>
+        /// A new array with the item added at the end.
+        /// </summary>
+        public static T[] Append<T>(this T[] array, T item)
+        {
+            var result = new T[array.Length + 1];
+            array.CopyTo(result, 0);
+            result[array.Length] = item;
+            return result;
+        }
     }
 }

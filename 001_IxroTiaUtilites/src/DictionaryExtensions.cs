@@ -19,5 +19,11 @@ namespace IxroTia.Utilites
                 target.Add(key, value);
             }
         }
+
+        public static TValue GetValue<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TKey key)
+        {
+            TValue value;
+            return dictionary.TryGetValue(key, out value) ? value : default(TValue);
+        }
     }
 }

@@ -9,12 +9,18 @@ namespace IxroTia.Utilites
         /// <summary>
         /// The folder of the running .NET Framework, where csc.exe lives.
         /// </summary>
-        public static string DotNetFrameworkDirectory => RuntimeEnvironment.GetRuntimeDirectory();
+        public static string DotNetFrameworkDirectory
+        {
+            get { return RuntimeEnvironment.GetRuntimeDirectory(); }
+        }
 
         /// <summary>
         /// The temporary folder, ending with a directory separator.
         /// </summary>
-        public static string GetTempDirectory() => Path.GetTempPath();
+        public static string GetTempDirectory()
+        {
+            return Path.GetTempPath();
+        }
 
         /// <summary>
         /// The file's path in the program's base folder or the nearest folder above it; null, or
@@ -29,6 +35,26 @@ namespace IxroTia.Utilites
             }
             if (throwIfNotFound) throw new FileNotFoundException("Not found in the base folder or above it.", fileName);
             return null;
+        }
+
+        /// <summary>
+        /// A name for the stream in messages: the file of a FileStream, else its type.
+        /// </summary>
+        public static string SafeFileName(this Stream stream)
+        {
+            if (stream == null) return "null";
+            var file = stream as FileStream;
+            return file != null ? file.Name : stream.GetType().Name;
+        }
+
+        /// <summary>
+        /// The stream's length, or -1 when it cannot tell.
+        /// </summary>
+        public static long SafeGetLength(this Stream stream)
+        {
+            try { return stream.Length; }
+            catch (NotSupportedException) { return -1; }
+            catch (ObjectDisposedException) { return -1; }
         }
     }
 }

@@ -229,5 +229,13 @@ namespace IxroTia.Utilites
 
             return default(T);
         }
+
+        /// <summary>
+        /// select(source), or the default when source is null.
+        /// </summary>
+        public static TResult SafeSelect<T, TResult>(this T source, Func<T, TResult> select) where T : class
+        {
+            return source == null ? default(TResult) : select(source);
+        }
     }
 }

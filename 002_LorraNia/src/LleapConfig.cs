@@ -35,8 +35,8 @@ namespace LorraNia
 
         /// <summary>
         /// Entries above the Options block are plain parameter names. An Options entry may take the
-        /// form "source&gt;label", and a label may end in "#OnOff", the type that ManikinService reads after "#", and
-        /// entries without '&gt;' are plain names too.
+        /// form "source&gt;label", and a label may end in "#OnOff", the type that ManikinService
+        /// reads after "#", and entries without '&gt;' are plain names too.
         /// </summary>
         private string[]?    _parametersAsEvents = 
         [

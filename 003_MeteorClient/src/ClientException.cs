@@ -3,7 +3,8 @@ namespace MeteorClient
     using System;
 
     /// <summary>
-    /// A failed call to the recording server; Api names the call that failed.
+    /// A failed call to the recording server; the message starts with the name of the call that
+    /// failed, and the inner exception is the cause.
     /// </summary>
     public class ClientException : Exception
     {

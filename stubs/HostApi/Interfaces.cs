@@ -95,6 +95,5 @@ namespace LaerdalSimulatorAPI
     public class ManikinException : Exception
     {
         public ManikinException(string message) : base(message) { }
-        public ManikinException(string message, Exception inner) : base(message, inner) { }
     }
 }

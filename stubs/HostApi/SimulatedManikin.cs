@@ -41,7 +41,7 @@ namespace LaerdalSimulatorAPI
         }
 
         public string Name { get; }
-        public string Description { get; set; }
+        public string Description { get; }
         public VariantType BaseDataType { get; set; }
 
         public event PropertyChangedEventHandler ValueChanged;

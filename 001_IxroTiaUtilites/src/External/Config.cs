@@ -14,8 +14,9 @@ namespace IxroTia.Utilites.External
 
         public Config(string jsonPath)
         {
-            LoadFile(jsonPath);
-            _json = File.Exists(jsonPath) ? JObject.Parse(File.ReadAllText(jsonPath)) : new JObject();
+            var text = File.Exists(jsonPath) ? File.ReadAllText(jsonPath) : "{}";
+            LoadJson(text);
+            _json = JObject.Parse(text);
         }
 
         /// <summary>

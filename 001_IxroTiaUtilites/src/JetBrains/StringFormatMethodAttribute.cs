@@ -11,9 +11,6 @@ namespace IxroTia.Utilites.JetBrains
     {
         public StringFormatMethodAttribute(string formatParameterName)
         {
-            FormatParameterName = formatParameterName;
         }
-
-        public string FormatParameterName { get; }
     }
 }

@@ -35,7 +35,7 @@ namespace IxriLor.MeteorPlugin.Util
         /// </summary>
         public static void ForEach<T>(this IEnumerable<T> enumerable, Action<T> action)
         {
-            IxroTia.Utilites.StringUtil.ForEach(enumerable, action);
+            IxroTia.Utilites.EnumerableUtil.ForEach(enumerable, action);
         }
 
         /// <summary>

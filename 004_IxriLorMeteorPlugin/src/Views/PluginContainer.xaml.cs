@@ -1,5 +1,5 @@
+using System;
 using System.Windows;
-using IxriLor.MeteorPlugin.Util;
 
 namespace IxriLor.MeteorPlugin.Views
 {
@@ -16,7 +16,7 @@ namespace IxriLor.MeteorPlugin.Views
 
         public void SelectView(SimViews view)
         {
-            UiUtil.OnUi(() => ViewHost.Content = CreateView(view));
+            Util.UiUtil.OnUi(() => ViewHost.Content = CreateView(view));
         }
 
         private FrameworkElement CreateView(SimViews view)
@@ -41,9 +41,9 @@ namespace IxriLor.MeteorPlugin.Views
             {
                 registered = await MeteorService.Instance.LoadSavedToken();
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
-                Log.Error(this, "Reading the saved registration failed.", ex);
+                Util.Log.Error(this, "Reading the saved registration failed.", ex);
             }
             SelectView(!registered ? SimViews.Registration : MeteorService.Instance.Recording ? SimViews.Recording : SimViews.SelectCaptureNode);
         }
