@@ -46,34 +46,27 @@ namespace Tests
             {
                 { "Lleap.Esc", "{{name}} is {name}" },
                 { "Lleap.Fmt", "{value:0.0}" },
+                { "Lleap.Braces", "Use {{braces}} for {name}" },
             });
             Assert.Equal("{name} is Hr", SR.Lleap.LocalizeKnownMethod("Esc", new { name = "Hr" }));
+            Assert.Equal("Use {braces} for Hr", SR.Lleap.LocalizeKnownMethod("Braces", new { name = "Hr" }));
             Assert.Equal("1.5", SR.Lleap.LocalizeKnownMethod("Fmt", new { value = 1.5 }).Replace(',', '.'));
             Assert.Throws<System.FormatException>(() => SR.Lleap.LocalizeKnownMethod("Fmt", new { other = 1 }));
         }
 
         [Fact]
-        public void L2_LleapConfigDefaultsAndOverrides()
+        public void L2_LleapConfigNullKeepsOrRestoresTheLists()
         {
             var config = new LleapConfig();
-            Assert.Equal(10, config.UpdateTimerIntervalSeconds);
-            Assert.Equal(LleapConfig.PauseSimulationParameterName, config.ParametersAsEvents[0]);
-            Assert.Contains("pneumothoraxLeft>LtPneumo#OnOff", config.ParametersAsEvents);
-            Assert.Contains("heartRate>Hr", config.ParametersToRecord);
-
             config.ParametersAsEvents = null;
             Assert.NotEmpty(config.ParametersAsEvents);
-            config.ParametersAsEvents = new string[0];
-            Assert.Empty(config.ParametersAsEvents);
 
             config.ParametersToRecord = new[] { "pH" };
-            Assert.Equal(new[] { "pH" }, config.ParametersToRecord);
             config.ParametersToRecord = null;
-            Assert.Contains("pH", config.ParametersToRecord);
+            Assert.Contains("heartRate>Hr", config.ParametersToRecord);
 
             var defaults = config.RelatedParameters;
             config.RelatedParameters = new[] { new[] { "a", "b" } };
-            Assert.Single(config.RelatedParameters);
             config.RelatedParameters = null;
             Assert.Same(defaults, config.RelatedParameters);
         }

@@ -41,6 +41,12 @@ namespace Tests
             Assert.NotEmpty(client.GetLocations(ServerHelper.PluginId).Result);
             var ex = Failure(() => client.UploadApplicationData("session-1", "a.txt", "log", new MemoryStream(new byte[1])));
             Assert.IsType<ServerUnreachableException>(ex);
+
+            // A code asked for another id is issued for that id.
+            var otherId = Guid.NewGuid().ToString();
+            var otherCode = client.GetRegistrationToken(otherId).Result;
+            server.Approve(otherCode);
+            Assert.NotNull(client.GetAccessToken(otherId, otherCode).Result);
         }
 
         [Fact]
@@ -125,20 +131,18 @@ namespace Tests
             Assert.IsType<InvalidOperationException>(ex.InnerException);
             Assert.Throws<InvalidOperationException>(() => unregistered.AddAnnotation("s", "x", 0).GetAwaiter().GetResult());
 
-            // 422 from the registration call is reported as a plain ClientException.
+            // 422 from the registration call is mapped as a 401 is.
             var badId = MeteorClientFactory.GetRestFulClient("not-a-guid", server.BaseUrl);
-            Assert.IsType<ClientException>(Failure(() => badId.GetRegistrationToken("not-a-guid")));
+            Assert.IsType<ClientUnauthorizedException>(Failure(() => badId.GetRegistrationToken("not-a-guid")));
 
-            // 401 for a token the server does not know; the status arrives as the reason phrase.
+            // 401 for a token the server does not know.
             unregistered.UpdateAppToken(new AppToken("bogus", "bogus", 60, "sim-1", null));
-            ex = Failure(() => unregistered.GetLocations(ServerHelper.PluginId));
-            Assert.IsType<ClientException>(ex);
-            Assert.Contains("Unauthorized", ex.InnerException.Message);
+            Assert.IsType<ClientUnauthorizedException>(Failure(() => unregistered.GetLocations(ServerHelper.PluginId)));
 
             // 403 for another application's id: lists of courses come back empty-handed.
             var client = ServerHelper.Registered(server);
             Assert.Null(client.GetLiveCourses("other-application").Result);
-            Assert.Contains("Forbidden", Failure(() => client.GetLocations("other-application")).InnerException.Message);
+            Assert.IsType<ClientForbiddenException>(Failure(() => client.GetLocations("other-application")));
 
             // Nothing listening.
             var offline = MeteorClientFactory.GetRestFulClient(ServerHelper.PluginId, "http://127.0.0.1:1");

@@ -199,9 +199,15 @@ namespace Tests
                 PluginHost.Wait(() => Meteor.RecordingSeconds >= 3);
                 second = Meteor.RecordingSeconds;
                 manikin.GetParameter("SAP").ObjectValue = 130.0;
+                // Under a comma culture the values keep the dot.
+                var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                try { Meteor.UpdateStatistics(new[] { new SimStatValue { PatientSeconds = 9999, Name = "hr", Value = 3.14159 } }); }
+                finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
             });
 
             var stats = System.Xml.Linq.XDocument.Parse(log).Descendants("stat").ToList();
+            Assert.Equal("3.14", (string)stats.Single(s => (string)s.Attribute("pat_time") == "9999").Attribute("hr"));
             // SAP's change records its whole group, DAP and MAP with it.
             var changed = stats.Single(s => (string)s.Attribute("pat_time") == second.ToString() && s.Attribute("abpsys") != null);
             Assert.Equal("130.00", (string)changed.Attribute("abpsys"));
@@ -251,6 +257,13 @@ namespace Tests
             Assert.StartsWith("A documented error occurred: ", Meteor.ErrorMessage);
             Meteor.SelectCourse("course-1").GetAwaiter().GetResult();
             Assert.Null(Meteor.ErrorMessage);
+
+            // A refused token: the saved one cannot be refreshed.
+            var refused = new AppToken("bogus", "bogus", 60, "sim-1", null) { ExpireTimestamp = DateTime.UtcNow.AddMinutes(-1) };
+            TokenProtector.EncryptAndSave(JsonConvert.SerializeObject(refused), PluginConfig.Instance.AppTokenFile);
+            Assert.False(Meteor.LoadSavedToken().Result);
+            Assert.Equal(MeteorServiceState.Unauthorized, Meteor.State);
+            Assert.Equal(IxriLor.MeteorPlugin.Properties.Resources.UnauthorizedErrorMessage, Meteor.ErrorMessage);
         }
     }
 }

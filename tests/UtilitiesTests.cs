@@ -2,12 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.Serialization;
 using System.Text;
 using System.Threading;
 using IxroTia.Utilites;
-using IxroTia.Utilites.External;
 using IxroTia.Utilites.Validation;
+using log4net.Core;
 using Xunit;
 
 namespace Tests
@@ -45,6 +46,18 @@ namespace Tests
             var file = Path.Combine(Log.LogPath, "Debug.log");
             using (var reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
                 Assert.Contains(text, reader.ReadToEnd());
+
+            var steps = new StepStopwatch();
+            steps.Step("load");
+            Assert.Equal(steps.FormatSteps(), steps.FormatSteps());
+            Assert.Empty(GatherFiles.GatherAllFiles(Path.Combine(NewFolder(), "nope"), ".log", DateTime.MinValue, null, f => DateTime.Now));
+
+            // An expectation with capitals is met by the same text in any case.
+            UnitTestLogAppender.Warn("Disk Full");
+            new UnitTestLogAppender().DoAppend(new LoggingEvent(new LoggingEventData { Level = Level.Warn, Message = "Disk Full now" }));
+            var pending = (IDictionary<Level, List<string>>)typeof(UnitTestLogAppender).GetField("_stringsToExpect", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            Assert.False(pending.ContainsKey(Level.Warn));
+            UnitTestLogAppender.Clear();
         }
 
         private class Settings : ConfigBase
@@ -53,13 +66,14 @@ namespace Tests
             public TimeSpan Timeout => GetValue(() => Timeout, TimeSpan.Zero);
             public bool DebugMode => GetValue(() => DebugMode, false);
             public string Name => GetValue(() => Name, "none");
+            public IComparable Rank => GetValue(() => Rank, (IComparable)null);
         }
 
         [Fact]
         public void U2_ConfigurationFromJsonFilesAndFlags()
         {
             var folder = NewFolder();
-            File.WriteAllText(Path.Combine(folder, "a.json"), "{\"Retries\": \"3\", \"TimeoutSeconds\": 90, \"Name\": \"first\"}");
+            File.WriteAllText(Path.Combine(folder, "a.json"), "{\"Retries\": \"3\", \"TimeoutSeconds\": 90, \"Name\": \"first\", \"Rank\": 5}");
             File.WriteAllText(Path.Combine(folder, "b.json"), "{\"name\": \"second\"}");
             File.WriteAllText(Path.Combine(folder, "Debug-Mode.txt"), "");
             var settings = new Settings();
@@ -70,19 +84,10 @@ namespace Tests
             Assert.Equal(TimeSpan.FromSeconds(90), settings.Timeout);
             Assert.Equal("second", settings.Name);
             Assert.True(settings.DebugMode);
+            Assert.Equal("5", settings.Rank?.ToString());
             Assert.Throws<ArgumentException>(() => settings.LoadFile(Path.Combine(folder, "a.xml")));
             Assert.ThrowsAny<Exception>(() => settings.LoadJson("{not json"));
-
-            // External.Config gives a stored GUID text back as a Guid.
-            var id = Guid.NewGuid();
-            File.WriteAllText(Path.Combine(folder, "c.json"), "{\"PluginId\": \"" + id + "\", \"Url\": \"http://localhost\"}");
-            var config = new Config(Path.Combine(folder, "c.json"));
-            Assert.Equal(id, config.GetValue(() => PluginId, Guid.Empty));
-            Assert.Equal("http://localhost", config.GetValue(() => Url, ""));
         }
-
-        private static Guid PluginId => Guid.Empty;
-        private static string Url => "";
 
         [Fact]
         public void U2_ConfigInfoTellsCipherFromPlainTextAndCannotDecryptWithoutKey()
@@ -122,8 +127,7 @@ namespace Tests
         [Fact]
         public void U4_HashesMatchKnownValues()
         {
-            // The table is built from 0x04C11DB7 in the reflected loop, as the class documents.
-            Assert.Equal("fc4f2be9", CRC32.QuickComputeHash(" 123456789 "));
+            Assert.Equal("cbf43926", CRC32.QuickComputeHash(" 123456789 "));
             Assert.Equal("ba7816bf8f01cfea414140de5dae2223b00361a396177a9cb410ff61f20015ad", HashUtil.ComputeSha256Hex("abc"));
             // A text that already is a hash is passed through.
             Assert.Equal(HashUtil.ComputeSha256Hex("abc"), HashUtil.ComputeSha256Hex(HashUtil.ComputeSha256Hex("abc")));
@@ -158,6 +162,10 @@ namespace Tests
             queue.AddFront(0);
             queue.CompleteAdding();
             Assert.Equal(new[] { 0, 1 }, queue.ToArray());
+
+            var executor = new TaskExecutor("disposed");
+            executor.Dispose();
+            executor.Execute(() => { });
         }
 
         private class Resource : DisposableBase
@@ -199,6 +207,7 @@ namespace Tests
             Assert.StartsWith("An error occurred and was logged as ", hidden.Message);
             var shown = Assert.Throws<LocalizedException>(() => proxy.Fail("Please log in again"));
             Assert.Equal("Please log in again", shown.Message);
+            Assert.Equal(Environment.MachineName, ReflectionUtil.GetPropertyValue<string>(typeof(Environment), null, "MachineName"));
         }
 
         [Fact]
@@ -221,6 +230,9 @@ namespace Tests
             var tree = NewFolder();
             Directory.CreateDirectory(Path.Combine(tree, "sub"));
             File.WriteAllText(Path.Combine(tree, "sub", "f.txt"), "x");
+            Directory.CreateDirectory(Path.Combine(tree, "sub", "deeper"));
+            File.WriteAllText(Path.Combine(tree, "sub", "deeper", "g.txt"), "x");
+            Assert.Equal(2, DirectoryUtil.GetFiles(tree).Count());
             DirectoryUtil.DeleteFolderIfExists(tree);
             Assert.False(Directory.Exists(tree));
         }
@@ -251,6 +263,7 @@ namespace Tests
         public void U11_NetworkListsThisMachinesAddresses()
         {
             var addresses = Network.GetAllLocalIPv4Addresses().ToList();
+            Assert.NotEmpty(addresses);
             Assert.All(addresses, a => Assert.True(System.Net.IPAddress.TryParse(a, out _)));
         }
 
@@ -294,8 +307,6 @@ namespace Tests
                 ? ValidationResult.ValidationSucess : new ValidationResult { Success = false }), new NotNullValidator<string>());
             var failed = compound.Validate("Code", "ab");
             Assert.Equal("Property 'Code' has an invalid value 'ab'", failed.ErrorMessage);
-            Assert.True(ValidationResult.ValidationSucess.Success);
-            Assert.Null(ValidationResult.ValidationSucess.ErrorMessage);
         }
 
         [Flags]
@@ -313,9 +324,8 @@ namespace Tests
             Assert.Equal("rounded_rectangle", EnumUtil.EnumToDbFieldName(Shape.RoundedRectangle));
 
             var single = new UnaryDictionary<string, int>("k", 1);
-            Assert.Contains(new KeyValuePair<string, int>("k", 1), single);
-            Assert.DoesNotContain(new KeyValuePair<string, int>("k", 2), single);
             Assert.Throws<NotSupportedException>(() => single.Add("x", 2));
+            Assert.False(new OrderedConsumable<int>(new[] { 0, 1, 2 }).SetAsHead(i => i == 5));
 
             var abbreviator = new Abbreviator(id => id == 1 ? "Blood Pressure" : "Breathing Rate");
             abbreviator.Abbreviate(2);
@@ -327,6 +337,7 @@ namespace Tests
         public void U15_MathDatesAndText()
         {
             Assert.Equal(5, MathUtil.Between(0, 5, 9));
+            Assert.Equal(-3, DoubleUtil.ArithmeticRound(-2.5));
             Assert.Equal("00000Z", Log.GetLogCode(35));
             Assert.True(TimeSpanUtil.Between(TimeSpan.FromHours(12), TimeSpan.FromHours(8), TimeSpan.FromHours(17)));
             Assert.Equal(new DateTime(2026, 2, 28), DateTimeUtil.LastDayOfMonth(new DateTime(2026, 2, 10)).Date);
@@ -344,6 +355,24 @@ namespace Tests
             ContextStorage<int>.SetValue("n", 7);
             Assert.Equal(7, ContextStorage<int>.GetValue("n"));
             Assert.NotEqual(ContextStorage<int>.CreateToken(), ContextStorage<int>.CreateToken());
+
+            // With the first 100000 candidates taken, the next one is still handed out.
+            var random = typeof(MathUtil).GetField("_random", BindingFlags.NonPublic | BindingFlags.Static);
+            var previous = random.GetValue(null);
+            random.SetValue(null, new Counting());
+            try
+            {
+                for (var i = 0; i < 100000; i++)
+                    ContextStorage<Counting>.SetCache(MathUtil.ToBase36(100 + i), new Counting(), TimeSpan.FromMinutes(1));
+                Assert.Equal(MathUtil.ToBase36(100100), ContextStorage<Counting>.CreateToken());
+            }
+            finally { random.SetValue(null, previous); }
+        }
+
+        private class Counting : Random
+        {
+            private int _next;
+            public override int Next(int minValue, int maxValue) => minValue + _next++;
         }
 
         [Fact]

@@ -77,7 +77,7 @@ namespace IxroTia.Utilites
                 // lookups throw on a null key.
                 if (BypassAuthentication())
                 {
-                    Log.Debug(this, "Bypassing {0} authorization for {1}", itemName, AuthTypeName);
+                    Log.Debug(this, "Bypassing {0} authorization for {1}", AuthTypeName, itemName);
                     return true;
                 }
 

@@ -20,8 +20,7 @@ namespace IxroTia.Utilites
         /// </summary>
         public static UInt32 DefaultPolynomial
         {
-            // Used as given in the right-shifting, reflected table loop below.
-            get { return 0x04C11DB7; }
+            get { return 0xEDB88320; }
         }
 
         /// <summary>

@@ -165,7 +165,7 @@ namespace IxroTia.Utilites {
             // A converted value is written back, so later reads skip conversion. A value that
             // cannot be converted is logged and removed, so later reads return the default without
             // logging again.
-            if (!result.GetType().IsAssignableFrom(type))
+            if (!type.IsAssignableFrom(result.GetType()))
             {
                 try
                 {

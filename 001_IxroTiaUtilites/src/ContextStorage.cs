@@ -267,9 +267,7 @@ namespace IxroTia.Utilites
 				token = MathUtil.ToBase36(MathUtil.Random(100, int.MaxValue));
 				if (!ContainsCache(token)) break;
 			} while (attempts++ < 100000);
-			// After 100000 failed tries the loop leaves attempts at 100001, not 100000, so this
-			// check does not fire then. It fires only when the last try succeeds.
-			if (attempts == 100000) throw new Exception(string.Format("Unable to generate token for {0} after {1} tries.", typeof(T).FullName, attempts));
+			if (attempts > 100000) throw new Exception(string.Format("Unable to generate token for {0} after {1} tries.", typeof(T).FullName, attempts));
 			return token;
 		}
 		#endregion

@@ -38,14 +38,16 @@ namespace IxroTia.Utilites
                 // Collecting the details can fail too, for example when the folder is gone or
                 // locked. Then the original exception is rethrown with only the message of the
                 // second failure added.
+                Exception detailed;
                 try
                 {
-                    throw GetExceptionWithDetails(string.Format("Cannot delete folder '{0}' recursively.", folder), folder, ex);
+                    detailed = GetExceptionWithDetails(string.Format("Cannot delete folder '{0}' recursively.", folder), folder, ex);
                 }
                 catch (Exception errEx)
                 {
                     throw ex.Rethrow("Cannot delete folder '{0}' recursively. Exception thrown when trying collecting info: {1}", folder, errEx.Message);
                 }
+                throw detailed;
             }
         }
 
@@ -94,7 +96,7 @@ namespace IxroTia.Utilites
             {
                 // Non-recursive delete still fails on a folder that has children, so retries only
                 // help when the blocker is transient.
-                RetryUtil.Retry(5, TimeSpan.FromSeconds(1), string.Format("Deleting folder '{0}' recursively", folder), () =>
+                RetryUtil.Retry(5, TimeSpan.FromSeconds(1), string.Format("Deleting folder '{0}' non-recursively", folder), () =>
                                {
                                    if (Directory.Exists(folder))
                                    {
@@ -107,14 +109,16 @@ namespace IxroTia.Utilites
             }
             catch (Exception ex)
             {
+                Exception detailed;
                 try
                 {
-                    throw GetExceptionWithDetails(string.Format("Cannot delete folder '{0}' non-recursively.", folder), folder, ex);
+                    detailed = GetExceptionWithDetails(string.Format("Cannot delete folder '{0}' non-recursively.", folder), folder, ex);
                 }
                 catch (Exception errEx)
                 {
                     throw ex.Rethrow("Cannot delete folder '{0}' non-recursively. Exception thrown when trying collecting info: {1}", folder, errEx.Message);
                 }
+                throw detailed;
             }
         }
 
@@ -133,14 +137,16 @@ namespace IxroTia.Utilites
             }
             catch (Exception ex)
             {
+                Exception detailed;
                 try
                 {
-                    throw GetExceptionWithDetails(string.Format("Cannot delete folder '{0}' recursively.", folder), folder, ex);
+                    detailed = GetExceptionWithDetails(string.Format("Cannot delete folder '{0}' recursively.", folder), folder, ex);
                 }
                 catch (Exception errEx)
                 {
                     throw ex.Rethrow("Cannot delete folder '{0}' recursively. Exception thrown when trying collecting info: {1}", folder, errEx.Message);
                 }
+                throw detailed;
             }
         }
 
@@ -250,16 +256,17 @@ namespace IxroTia.Utilites
                         // whose path contains an entry are read.
                         if (doFilter)
                         {
-                            // With AllDirectories this already reads the whole subtree, and the
-                            // recursion below reads it again, so the same file can appear more
-                            // than once.
-                            List<string> fs = Directory.GetFiles(dir, searchPattern, option).ToList();
+                            // Only this folder's own files: the recursion below reads its
+                            // subfolders when option is AllDirectories.
+                            List<string> fs = Directory.GetFiles(dir, searchPattern, SearchOption.TopDirectoryOnly).ToList();
                             files.AddRange(fs);
                         }
                     }
                     catch { }
                     // The blacklist only stops going deeper. Files of a blacklisted folder have
                     // already been added by the step above.
+                    if (option != SearchOption.AllDirectories)
+                        continue;
                     if (!directoryBlackList.IsNullOrEmpty() && directoryBlackList.Any(d => dir.ToLowerInvariant().Contains(d)))
                         continue;
                     IEnumerable<string> fil = DirectoryUtil.GetFiles(dir, searchPattern, option, directoryWhiteList, directoryBlackList);

@@ -122,7 +122,7 @@ namespace IxroTia.Utilites
 
                     if (disposing)
                     {
-                        EventUtil.SafeTrigger(Disposed, EventArgs.Empty);
+                        EventUtil.SafeTrigger(Disposed, this);
                     }
                 }
             }

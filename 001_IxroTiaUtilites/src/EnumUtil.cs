@@ -25,7 +25,7 @@ namespace IxroTia.Utilites
             if (!typeof(TEnum).IsEnum)
             {
                 // Checks only that TEnum is an enum, whatever the message says.
-                throw new ArgumentException(string.Format("Type {0} must be marked with 'Flag' attribute to be used by this method; that means it must be bitwise", typeof(Enum).Name));
+                throw new ArgumentException(string.Format("Type {0} must be marked with 'Flag' attribute to be used by this method; that means it must be bitwise", typeof(TEnum).Name));
             }
 
             try
@@ -45,11 +45,11 @@ namespace IxroTia.Utilites
         {
             if (!typeof(TEnum).IsEnum)
             {
-                throw new ArgumentException(string.Format("Type {0} must be marked with 'Flag' attribute to be used by this method; that means it must be bitwise", typeof(Enum).Name));
+                throw new ArgumentException(string.Format("Type {0} must be marked with 'Flag' attribute to be used by this method; that means it must be bitwise", typeof(TEnum).Name));
             }
             if (typeof(TEnum).GetCustomAttributes(typeof(FlagsAttribute), false).Length == 0)
             {
-                throw new ArgumentException(string.Format("Enumeration type {0} must be marked with 'Flag' attribute to be used by this method; that means it must be bitwise", typeof(Enum).Name));
+                throw new ArgumentException(string.Format("Enumeration type {0} must be marked with 'Flag' attribute to be used by this method; that means it must be bitwise", typeof(TEnum).Name));
             }
             // The cast to int[] needs an enum whose underlying type is int. Other underlying types
             // throw InvalidCastException.
@@ -76,11 +76,11 @@ namespace IxroTia.Utilites
         {
             if (!typeof(TEnum).IsEnum)
             {
-                throw new ArgumentException(string.Format("Type {0} must be marked with 'Flag' attribute to be used by this method; that means it must be bitwise", typeof(Enum).Name));
+                throw new ArgumentException(string.Format("Type {0} must be marked with 'Flag' attribute to be used by this method; that means it must be bitwise", typeof(TEnum).Name));
             }
             if (typeof(TEnum).GetCustomAttributes(typeof(FlagsAttribute), false).Length == 0)
             {
-                throw new ArgumentException(string.Format("Enumeration type {0} must be marked with 'Flag' attribute to be used by this method; that means it must be bitwise", typeof(Enum).Name));
+                throw new ArgumentException(string.Format("Enumeration type {0} must be marked with 'Flag' attribute to be used by this method; that means it must be bitwise", typeof(TEnum).Name));
             }
             // Only the given values are tested, in their given order. Duplicates stay in the
             // result.

@@ -167,7 +167,7 @@ namespace IxroTia.Utilites
             var declaringType = method.DeclaringType;
 
             _methodName = method.Name;
-            _declaringTypeName = declaringType == null ? "null" : Log.TypeName(declaringType.Name);
+            _declaringTypeName = declaringType == null ? "null" : Log.TypeName(declaringType);
         }
 
         public void ProxyHandler(object sender, TEventArgs args)

@@ -32,12 +32,11 @@ namespace IxroTia.Utilites
         }
 
         /// <summary>
-        /// Searches path and every subdirectory. Returns an empty list when the directory
-        /// containing path does not exist.
+        /// Searches path and every subdirectory. Returns an empty list when path does not exist.
         /// </summary>
         public static IEnumerable<string> GatherAllFiles(string path, string extension, DateTime date, List<string> includePrefixes, Func<string, DateTime> logTimeComparison)
         {
-            if (!Directory.Exists(Path.GetDirectoryName(path))) return new List<string>();
+            if (!Directory.Exists(path)) return new List<string>();
             var filesForUpload = new List<string>();
             foreach (var file in Directory.GetFiles(path, "*", SearchOption.AllDirectories)) //Include all directories
             {

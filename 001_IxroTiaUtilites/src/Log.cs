@@ -81,6 +81,7 @@ namespace IxroTia.Utilites
         private static string _subfolder = "";
         internal static bool? UnitTestVerboseOverride;
         private static string _logPath;
+        private static Exception _lastError;
         private static readonly IDictionary<string, LogOnceEntry> _logOnce = new Dictionary<string, LogOnceEntry>();
         private static readonly IFormatProvider _logFormatProvider = new LogFormatProvider();
 
@@ -170,7 +171,7 @@ namespace IxroTia.Utilites
                     _initialized = true;
 
                     var searchPaths = SearchPathsProvider.GetSearchPaths<LogConfigSearchPathProvider>().ToArray();
-                    var assemblyPath = Path.GetDirectoryName(new Uri(typeof (Log).Assembly.CodeBase).LocalPath) ?? "";
+                    var assemblyPath = Path.GetDirectoryName(ReflectionUtil.LocalPath(typeof (Log).Assembly)) ?? "";
                     string logConfigPath = null;
                     var logConfigSearchPaths = new List<string>(searchPaths.Length);
 
@@ -271,6 +272,10 @@ namespace IxroTia.Utilites
                         // just built.
                         Warn(typeof(Log), message);
                     }
+                    if (_lastError != null)
+                    {
+                        Fatal(typeof(Log), "An unexpected error occurred intializing logging.", _lastError);
+                    }
                     GlobalContext.Properties["processid"] = Process.GetCurrentProcess().Id;
 
                     // Null means file logging was disabled in configuration; provider reporting is
@@ -290,7 +295,7 @@ namespace IxroTia.Utilites
                             }
                             catch (Exception ex)
                             {
-                                Error(typeof (Log), "Could not find log path for provider {0}", p.GetType().FullName, ex);
+                                Error(typeof (Log), ex, "Could not find log path for provider {0}", p.GetType().FullName);
                             }
                             return p.GetType().FullName + " -> " + logPath;
                         }
@@ -331,7 +336,7 @@ namespace IxroTia.Utilites
             {
             }
             string LogPath = null;
-            Exception _lastError = null;
+            _lastError = null;
             ILogPathProvider[] pathProviders = null;
             try
             {
@@ -376,12 +381,8 @@ namespace IxroTia.Utilites
 
             _logPath = LogPath;
 
-            // The error is reported only after the path is known, so the Fatal entry lands in the
-            // chosen folder.
-            if (_lastError != null)
-            {
-                Fatal(typeof(Log), "An unexpected error occurred intializing logging.", _lastError);
-            }
+            // The error is kept and reported once logging is configured, so the Fatal entry lands
+            // in the chosen folder.
             return pathProviders;
         }
 
@@ -1418,7 +1419,7 @@ namespace IxroTia.Utilites
                     _logOnce[key] = new LogOnceEntry
                     {
                         LastReported = DateTime.Now,
-                        ReportedCount = 1,
+                        ReportedCount = 0,
                     };
                     logMessage = true;
                 }
@@ -1872,7 +1873,7 @@ namespace IxroTia.Utilites
                     return @"Empty(" + list.GetType().FullName + @")";
 
                 var s = new StringBuilder(1024);
-                s.AppendLine(@"3 x " + list[0].GetType().FullName);
+                s.AppendLine(list.Count + @" x " + list[0].GetType().FullName);
                 foreach (var item in list)
                     s.AppendLine(@"  " + item);
 

@@ -27,7 +27,7 @@ namespace IxroTia.Utilites
 		public bool SetAsHead(Func<T, bool> selector)
 		{
 			var itemToSetToHead = List.FirstOrDefault(selector);
-			var indexOfItem = List.IndexOf(itemToSetToHead);
+			var indexOfItem = List.Any(selector) ? List.IndexOf(itemToSetToHead) : -1;
 			if (indexOfItem != -1)
 			{
 				var alreadyProcessed = Enumerator.HasProcessed(indexOfItem);

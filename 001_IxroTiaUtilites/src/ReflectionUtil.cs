@@ -502,8 +502,8 @@ namespace IxroTia.Utilites
 			
 			// For supporting reflective search all possible DLL's.
 			var localPath = Path.GetDirectoryName(typeof(ReflectionUtil).Assembly.CodeBase);
-			// CodeBase is a URI; its local path is the folder that Directory.EnumerateFiles takes.
-			var localDirectory = Path.GetDirectoryName(new Uri(typeof(ReflectionUtil).Assembly.CodeBase).LocalPath);
+			// The assembly's local path gives the folder that Directory.EnumerateFiles takes.
+			var localDirectory = Path.GetDirectoryName(LocalPath(typeof(ReflectionUtil).Assembly));
 
 			StringBuilder logLines = new StringBuilder(1024);
 			
@@ -1143,13 +1143,11 @@ namespace IxroTia.Utilites
 		/// <returns>Object instance of property.</returns>
 		public static T GetPropertyValue<T>(Type target, object instance, string propertyName)
 		{
-			// Static is not in the binding flags, so only instance properties are found despite
-			// the message text, and an instance is always created when none is passed.
-			PropertyInfo property = target.GetProperty(propertyName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+			PropertyInfo property = target.GetProperty(propertyName, BindingFlags.Static | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 			if (property == null)
 				throw new ArgumentException(string.Format("Cannot find property '{0}' as public or private, static or instance, of any type on target '{1}'.", propertyName, target.FullName));
 
-			if (instance == null)
+			if (instance == null && !property.GetGetMethod(true).IsStatic)
 			{
 				try
 				{
@@ -1187,7 +1185,7 @@ namespace IxroTia.Utilites
 			var methodSelectionA = type.GetMethods(BindingFlags.Static | BindingFlags.Instance | BindingFlags.Public).Where(m => m.Name == methodName);
 
 			if (methodSelectionA.Count() == 0)
-				throw new ArgumentException("methodName", string.Format("generic method '{0}' on class '{1}' was not found.", methodName, type));
+				throw new ArgumentException(string.Format("generic method '{0}' on class '{1}' was not found.", methodName, type), "methodName");
 
 			// MakeGenericMethod throws for any method with this name that is not a generic
 			// definition taking one type parameter, so every public overload with this name must
@@ -1199,11 +1197,11 @@ namespace IxroTia.Utilites
 			var methodSelection = methodSelectionB.Select(m => m.MakeGenericMethod(typeof (T)));
 
 			if (methodSelection.Count() == 0)
-				throw new ArgumentException("methodName", string.Format("Generic method '{0}' on class '{1}' with parameter types '{2}' was not found.", methodName, type, args.FoldToCommaDelimitedList(a => a.GetType().Name)));
+				throw new ArgumentException(string.Format("Generic method '{0}' on class '{1}' with parameter types '{2}' was not found.", methodName, type, args.FoldToCommaDelimitedList(a => a.GetType().Name)), "methodName");
 			
 			if (methodSelection.Count() > 1)
-				throw new ArgumentException("methodName", string.Format("To many matching methods '{0}' on class '{1}' with parameter types '{2}' was found. Found {3} matching methods: {4}", methodName, type, args.FoldToCommaDelimitedList(a => a.GetType().Name), methodSelection.Count(),
-				                                                        methodSelection.FoldToLines(m => string.Format("{0}: [{1}]", methodName, m.GetParameters().FoldToCommaDelimitedList(p => string.Format("{0} [{1}]", p.Name, p.ParameterType.Name))))));
+				throw new ArgumentException(string.Format("To many matching methods '{0}' on class '{1}' with parameter types '{2}' was found. Found {3} matching methods: {4}", methodName, type, args.FoldToCommaDelimitedList(a => a.GetType().Name), methodSelection.Count(),
+				                                                        methodSelection.FoldToLines(m => string.Format("{0}: [{1}]", methodName, m.GetParameters().FoldToCommaDelimitedList(p => string.Format("{0} [{1}]", p.Name, p.ParameterType.Name))))), "methodName");
 
 			MethodInfo method = methodSelection.Single();
 

@@ -182,8 +182,8 @@ namespace IxroTia.Utilites
         {
             // NullValue.Integer marks the async path, where the loop index is not a real attempt
             // count.
-            var attemptMessage = count == NullValue.Integer ? string.Format("Will try {0} more times.", times) : string.Format("Already tried {0} out of {1}.", count + 1, times);
-            Log.Warn(typeof(RetryUtil), string.Format("Executing {0} failed. {1} Retrying after {2} ms wait.", description, attemptMessage, tryWait), ex);
+            var attemptMessage = count == NullValue.Integer ? string.Format("Will try {0} more times.", times - 1) : string.Format("Already tried {0} out of {1}.", count + 1, times);
+            Log.Warn(typeof(RetryUtil), string.Format("Executing {0} failed. {1} Retrying after {2} ms wait.", description, attemptMessage, tryWait.TotalMilliseconds), ex);
         }
 
         private static void LogSuccess(int count, string description)

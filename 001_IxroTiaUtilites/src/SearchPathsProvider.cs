@@ -26,7 +26,7 @@ namespace IxroTia.Utilites
             }
             catch(Exception ex)
             {
-                throw ExceptionUtil.Rethrow(ex, "Failed to get T search paths.");
+                throw ExceptionUtil.Rethrow(ex, string.Format("Failed to get {0} search paths.", typeof(T).Name));
             }
             return paths;
         }

@@ -114,7 +114,7 @@ namespace IxroTia.Utilites
                 case 4:
                     return ServiceStartMode.Disabled;
                 default://0 and 1 occur for drivers which are not of interest in our case
-                    throw new ServiceException(string.Format("Invalid ServiceStartMode {0}. For non-device service it must be 2 (Automatic) , 3 (Manual) or 4 (Disabled)", displayName));
+                    throw new ServiceException(string.Format("Invalid ServiceStartMode {0}. For non-device service it must be 2 (Automatic) , 3 (Manual) or 4 (Disabled)", regValue));
             }
         }
 

@@ -214,7 +214,7 @@ namespace IxroTia.Utilites
                 }
                 else
                 {
-                    Log.Error(typeof(ServiceUtil), ex, "Error occured while trying to stop service {0}", serviceName);
+                    Log.Error(typeof(ServiceUtil), ex, "Error occured while trying to start service {0}", serviceName);
                 }
             }
         }
@@ -316,7 +316,7 @@ namespace IxroTia.Utilites
             // Only Manual or Automatic is accepted, because the method enables the service and the
             // services it depends on.
             if (mode == ServiceStartMode.Disabled)
-                throw new ArgumentException("Mode can be either Manual or Automatic.", mode.ToString());
+                throw new ArgumentException("Mode can be either Manual or Automatic.", "mode");
 
             Log.Info(typeof (ServiceUtil), "Enabling service: {0}", serviceName);
             var service = new ServiceController(serviceName);

@@ -44,15 +44,12 @@ namespace IxroTia.Utilites
 			{
 				return String.Empty;
 			}
-			// Appends a "Total" entry to the stored steps, so calling this twice counts the first
-			// total again and a second "Total" is listed.
-			_steps.Add(new StepLabel { Name = "Total", ElapsedMilliseconds = _steps.Sum(s => s.ElapsedMilliseconds) });
-
-			var result = new String[_steps.Count];
+			var result = new String[_steps.Count + 1];
 			var i = 0;
 			foreach (var step in _steps) {
 				result[i++] = string.Format(pattern, step.Name, step.ElapsedMilliseconds);
 			}
+			result[i] = string.Format(pattern, "Total", _steps.Sum(s => s.ElapsedMilliseconds));
 
 			return String.Join(separator, result);
 		}

@@ -26,6 +26,7 @@ namespace IxroTia.Utilites
 			if (_disposed)
 			{
 				Log.Error(this, "TaskExecutor is disposed, cannot execute action");
+				return;
 			}
 			if (a == null) {
 				throw new NullReferenceException("Cannot executer null action");

@@ -53,9 +53,7 @@ namespace IxroTia.Utilites
 				throw new ArgumentNullException("array", "Cannot copy to a null array.");
 			}
 			if (array.Length == 0) {
-				// An empty array is reported with ArgumentNullException, although the array is not
-				// null.
-				throw new ArgumentNullException("array", "Cannot copy to an empty array.");
+				throw new ArgumentException("Cannot copy to an empty array.", "array");
 			}
 			if (arrayIndex < 0) {
 				throw new ArgumentOutOfRangeException("arrayIndex", string.Format("Cannot copy value to array at negative index {0}.", arrayIndex));

@@ -198,8 +198,6 @@ namespace IxroTia.Utilites
 				return true;
 			}
 
-			// The text is lowercased but the expectations are not, so expected strings containing
-			// capitals never match.
 			text = text.ToLower();
 
 			// Walks backward, and each event consumes at most one expectation.
@@ -217,12 +215,12 @@ namespace IxroTia.Utilites
 
 		private static bool CheckExpectation(string text, string expectation)
 		{
-			return text.Contains(expectation);
+			return text.Contains(expectation.ToLower());
 		}
 
 		private static bool CheckExpectation(string text, Regex expectation)
 		{
-			return expectation.IsMatch(text);
+			return Regex.IsMatch(text, expectation.ToString(), expectation.Options | RegexOptions.IgnoreCase);
 		}
 
 		#endregion

@@ -1143,8 +1143,7 @@ namespace IxroTia.Utilites
       {
          if ( obj == null || target == null )
          {
-            // A null object is reported under the name "source", not "obj".
-            throw new ArgumentNullException(obj == null ? "source" : "target");
+            throw new ArgumentNullException(obj == null ? "obj" : "target");
          }
 
          // The serializer is built for the runtime type, so derived objects serialize with their

@@ -46,18 +46,16 @@ namespace LorraNia
                     var formatGroup = m.Groups["format"];
                     var endGroup = m.Groups["end"];
 
-                    // The value is read even for escaped or mismatched braces that are left
-                    // unchanged below, so properties must resolve even then.
-                    values.Add(propertyGroup.Value == "0"
-                        ? source
-                        : Eval(source, propertyGroup.Value));
-
                     var openings = startGroup.Captures.Count;
                     var closings = endGroup.Captures.Count;
 
                     // An even brace count such as "{{x}}" is escaped text, and more openings than
                     // closings cannot be matched, so both are returned as written.
                     if (openings > closings || openings % 2 == 0) return m.Value;
+
+                    values.Add(propertyGroup.Value == "0"
+                        ? source
+                        : Eval(source, propertyGroup.Value));
 
                     return !ignoreFormat 
                         ? new string('{', openings) + (values.Count - 1).ToString() + formatGroup.Value + new string('}', closings)
@@ -75,9 +73,8 @@ namespace LorraNia
         {
             if (string.IsNullOrEmpty(delimiter)) throw new ArgumentNullException(nameof(delimiter));
             if (string.IsNullOrEmpty(text)) return text;
-            // When the delimiter is missing the index is -1, so the call returns the text from
-            // position delimiter length minus 1 onward.
             int index = text.LastIndexOf(delimiter, StringComparison.InvariantCultureIgnoreCase);
+            if (index < 0) return text;
             return Right(text, index + delimiter.Length);
         }
 

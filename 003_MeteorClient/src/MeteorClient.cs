@@ -159,9 +159,7 @@ namespace MeteorClient
         {
             try
             {
-                // The pluginId argument is not used. The URL is built from the plug-in id given to
-                // the constructor.
-                var uri = new Uri(_registrationBaseUrl + "/api/auth/applications/" + _pluginId);
+                var uri = new Uri(_registrationBaseUrl + "/api/auth/applications/" + pluginId);
                 using (var client = new HttpClient())
                 {
                     var res = await client.SendAsync(new HttpRequestMessage
@@ -178,12 +176,10 @@ namespace MeteorClient
                         return json.Replace("\"", "");
                     }
 
-                    // A 422 is thrown as a plain Exception. It is reported as ClientException, not
-                    // through the 422 mapping, because that mapping only applies to
-                    // HttpOperationException.
+                    // A 422 is reported through the 422 mapping, as ClientUnauthorizedException.
                     if ((int)res.StatusCode == 422)
                     {
-                        throw new Exception("GetRegistrationToken: 422 Bad data");
+                        throw new HttpOperationException("GetRegistrationToken: 422 Bad data") { Response = new HttpResponseMessageWrapper(res, null) };
                     }
                 }
 
@@ -230,13 +226,12 @@ namespace MeteorClient
                         return JsonConvert.DeserializeObject<List<LiveScenario>>(json);
                     }
 
-                    throw new Exception(res.ReasonPhrase);
+                    throw new HttpOperationException(res.ReasonPhrase) { Response = new HttpResponseMessageWrapper(res, null) };
                 }
             }
             catch (Exception ex)
             {
-                // Errors here are tagged "GetCourses", not with this method's name.
-                HandleRestClientExceptions(ex, "GetCourses");
+                HandleRestClientExceptions(ex, "GetLiveScenariosByCourse");
             }
 
             return null;
@@ -303,7 +298,7 @@ namespace MeteorClient
                         return _appToken;
                     }
 
-                    throw new Exception(res.ReasonPhrase);
+                    throw new HttpOperationException(res.ReasonPhrase) { Response = new HttpResponseMessageWrapper(res, null) };
                 }
             }
             catch (Exception ex)
@@ -372,7 +367,7 @@ namespace MeteorClient
                         return JsonConvert.DeserializeObject<List<CaptureHost>>(json);
                     }
 
-                    throw new Exception(res.ReasonPhrase);
+                    throw new HttpOperationException(res.ReasonPhrase) { Response = new HttpResponseMessageWrapper(res, null) };
 
                 }
             }
@@ -411,7 +406,7 @@ namespace MeteorClient
                         return JsonConvert.DeserializeObject<List<LocationCaptureHost>>(json);
                     }
 
-                    throw new Exception(res.ReasonPhrase);
+                    throw new HttpOperationException(res.ReasonPhrase) { Response = new HttpResponseMessageWrapper(res, null) };
 
                 }
             }
@@ -447,7 +442,7 @@ namespace MeteorClient
                         return JsonConvert.DeserializeObject<List<CaptureInput>>(json);
                     }
 
-                    throw new Exception(res.ReasonPhrase);
+                    throw new HttpOperationException(res.ReasonPhrase) { Response = new HttpResponseMessageWrapper(res, null) };
 
                 }
 
@@ -481,14 +476,12 @@ namespace MeteorClient
                     if (!string.IsNullOrEmpty(baseUrl))
                         uri = new Uri(baseUrl + "/external/live/" + locationId);
 
-                    // The cancellation token is not passed to this send, so the request cannot be
-                    // cancelled through it.
                     var res = await client.SendAsync(new HttpRequestMessage
                     {
                         Method = System.Net.Http.HttpMethod.Get,
                         RequestUri = uri,
                         Headers = { { "token", _appToken.AccessKey }, { "application-id", _pluginId } }
-                    });
+                    }, cancellationToken);
 
                     if (res.StatusCode == System.Net.HttpStatusCode.OK)
                     {
@@ -500,7 +493,7 @@ namespace MeteorClient
                         return ch;
                     }
 
-                    throw new Exception(res.ReasonPhrase);
+                    throw new HttpOperationException(res.ReasonPhrase) { Response = new HttpResponseMessageWrapper(res, null) };
 
                 }
 
@@ -529,14 +522,13 @@ namespace MeteorClient
 
                 using (var client = new HttpClient())
                 {
-                    // Like ConfigureLocation, this send ignores the cancellation token, and the
-                    // host is validated before it is returned.
+                    // As in ConfigureLocation, the host is validated before it is returned.
                     var res = await client.SendAsync(new HttpRequestMessage
                     {
                         Method = System.Net.Http.HttpMethod.Get,
                         RequestUri = new Uri(_registrationBaseUrl + "/live/" + captureHostId),
                         Headers = { { "token", _appToken.AccessKey }, { "application-id", _pluginId } }
-                    });
+                    }, cancellationToken);
 
                     if (res.StatusCode == System.Net.HttpStatusCode.OK)
                     {
@@ -546,7 +538,7 @@ namespace MeteorClient
                         return ch;
                     }
 
-                    throw new Exception(res.ReasonPhrase);
+                    throw new HttpOperationException(res.ReasonPhrase) { Response = new HttpResponseMessageWrapper(res, null) };
 
                 }
 
@@ -606,7 +598,7 @@ namespace MeteorClient
                         return ch;
                     }
 
-                    throw new Exception($"Error occurred for {httpRequest.RequestUri} ---- {res.ReasonPhrase}");
+                    throw new HttpOperationException($"Error occurred for {httpRequest.RequestUri} ---- {res.ReasonPhrase}") { Response = new HttpResponseMessageWrapper(res, null) };
                 }
 
             }
@@ -649,7 +641,7 @@ namespace MeteorClient
                         return true;
                     }
 
-                    throw new Exception(string.Format("Error occurred for {0} ---- {1}", httpRequest.RequestUri, res.ReasonPhrase));
+                    throw new HttpOperationException(string.Format("Error occurred for {0} ---- {1}", httpRequest.RequestUri, res.ReasonPhrase)) { Response = new HttpResponseMessageWrapper(res, null) };
                 }
 
             }
@@ -693,14 +685,13 @@ namespace MeteorClient
                         return JsonConvert.DeserializeObject<ApplicationLiveStartResponse>(json);
                     }
 
-                    throw new Exception("Unknown Error occurred for " + uri + " ---- " + res.ReasonPhrase);
+                    throw new HttpOperationException("Unknown Error occurred for " + uri + " ---- " + res.ReasonPhrase) { Response = new HttpResponseMessageWrapper(res, null) };
                 }
 
             }
             catch (Exception ex)
             {
-                // Errors here are tagged "StartRecording", the same tag as the per-host start.
-                HandleRestClientExceptions(ex, "StartRecording");
+                HandleRestClientExceptions(ex, "StartDefaultCaptureHost");
             }
 
             return null;
@@ -777,7 +768,7 @@ namespace MeteorClient
                     if (res.StatusCode == System.Net.HttpStatusCode.Forbidden)
                         return null;
 
-                    throw new Exception(res.ReasonPhrase);
+                    throw new HttpOperationException(res.ReasonPhrase) { Response = new HttpResponseMessageWrapper(res, null) };
                 }
 
             }
@@ -818,15 +809,14 @@ namespace MeteorClient
                         return locations;
                     }
 
-                    throw new Exception(res.ReasonPhrase);
+                    throw new HttpOperationException(res.ReasonPhrase) { Response = new HttpResponseMessageWrapper(res, null) };
                 }
 
             }
 
             catch (Exception ex)
             {
-                // Errors here are tagged "GetCourses", not "GetLocations".
-                HandleRestClientExceptions(ex, "GetCourses");
+                HandleRestClientExceptions(ex, "GetLocations");
             }
 
             return null;
@@ -969,7 +959,7 @@ namespace MeteorClient
                         return organizations;
                     }
 
-                    throw new Exception(res.ReasonPhrase);
+                    throw new HttpOperationException(res.ReasonPhrase) { Response = new HttpResponseMessageWrapper(res, null) };
                 }
 
             }

@@ -884,11 +884,12 @@ namespace IxriLor.MeteorPlugin
                 return;
             }
 
-            // The value is read on the worker thread, after the event has fired, together with the
-            // recording second captured here.
+            // The value is read here, when the event fires, together with the recording second;
+            // the worker thread only reports it.
+            var value = parameter.ObjectValue;
             ThreadUtil.SafeQueueUserWorkItem(() =>
             {
-                OnEventParameterValueChangeImpl(parameter, parameter.ObjectValue, recordingSeconds);
+                OnEventParameterValueChangeImpl(parameter, value, recordingSeconds);
             });
         }
 

@@ -205,7 +205,7 @@ namespace IxriLor.MeteorPlugin
                     // using only lower case, letters digits, dots and underscores for stat names
                     var name = Regex.Replace(stat.Name.ToLowerInvariant(), @"[^0-9a-z\._]", "");
                     // Writes two decimals, for example 3.14159 becomes "3.14".
-                    xmlWriter.WriteAttributeString(name, stat.Value.ToString("0.00"));
+                    xmlWriter.WriteAttributeString(name, stat.Value.ToString("0.00", CultureInfo.InvariantCulture));
                 }
             }
             xmlWriter.WriteEndElement();

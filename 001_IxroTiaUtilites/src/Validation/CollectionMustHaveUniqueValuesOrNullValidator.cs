@@ -81,8 +81,7 @@ namespace IxroTia.Utilites.Validation
                items.Add(item);
             }
 
-            // "item" is used as the property name in the failure message.
-            return ValidateForUniqueness("item", items);
+            return ValidateForUniqueness(name, items);
          }
          return ValidationResult.ValidationSucess;
       }

@@ -420,7 +420,7 @@ namespace IxriLor.MeteorPlugin.Util
 
         public static void Notify(object source, Exception ex, string pattern, params object[] args)
         {
-            LogImpl(source, "NOTIFY", null, NotifyPrefix + pattern, args);
+            LogImpl(source, "NOTIFY", ex, NotifyPrefix + pattern, args);
         }
 
         public static void Notify(object source, string message, Exception ex)

@@ -997,8 +997,8 @@ public static class ReflectionUtil
 
         if (methods.Count == 0)
         {
-            throw new ArgumentException("Capture Host Id does not exist", String.Format("generic method '{0}' on class '{1}' was not found.",
-                                                                                        methodName, type));
+            throw new ArgumentException(String.Format("generic method '{0}' on class '{1}' was not found.",
+                                                                                        methodName, type), "methodName");
         }
 
         // Every method of that name is closed over T, so each candidate must be generic with
@@ -1008,13 +1008,13 @@ public static class ReflectionUtil
 
         if (matchingMethods.Count == 0)
         {
-            throw new ArgumentException("Capture Host Id does not exist", String.Format("Generic method '{0}' on class '{1}' with parameter types '{2}' was not found.",
-                                                                                        methodName, type, StringUtil.FoldToCommaDelimitedList(args, a => a.GetType().Name)));
+            throw new ArgumentException(String.Format("Generic method '{0}' on class '{1}' with parameter types '{2}' was not found.",
+                                                                                        methodName, type, StringUtil.FoldToCommaDelimitedList(args, a => a.GetType().Name)), "methodName");
         }
 
         if (matchingMethods.Count > 1)
         {
-            throw new ArgumentException("Capture Host Id does not exist", String.Format("To many matching methods '{0}' on class '{1}' with parameter types '{2}' was found. Found {3} matching methods: {4}",
+            throw new ArgumentException(String.Format("To many matching methods '{0}' on class '{1}' with parameter types '{2}' was found. Found {3} matching methods: {4}",
                                                                                         methodName, type,
                                                                                         StringUtil.FoldToCommaDelimitedList(args, a => a.GetType().Name),
                                                                                         matchingMethods.Count(),
@@ -1022,7 +1022,7 @@ public static class ReflectionUtil
                                                                                                                m => String.Format("{0}: [{1}]", methodName, StringUtil.FoldToCommaDelimitedList(m.GetParameters(),
                                                                                                                                                                                                 p => String.Format("{0} [{1}]",
                                                                                                                                                                                                                    p.Name,
-                                                                                                                                                                                                                   p.ParameterType.Name))))));
+                                                                                                                                                                                                                   p.ParameterType.Name))))), "methodName");
         }
 
         MethodInfo info = matchingMethods.Single();
@@ -1037,7 +1037,7 @@ public static class ReflectionUtil
         }
         catch (InvalidCastException ex)
         {
-            throw ExceptionUtil.Rethrow(ex, "Cast failed. Expected type '{0}' but was '{1}'");
+            throw ExceptionUtil.Rethrow(ex, "Cast failed. Expected type '{0}' but was '{1}'", typeof(T).FullName, result == null ? "<NULL>" : result.GetType().FullName);
         }
     }
 
