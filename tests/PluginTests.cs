@@ -35,7 +35,7 @@ namespace Tests
 
             // A Lleap.properties beside the plug-in's DLL wins over the embedded strings.
             var beside = Path.Combine(Path.GetDirectoryName(new Uri(typeof(PluginConfig).Assembly.CodeBase).LocalPath), "Lleap.properties");
-            File.WriteAllText(beside, "PluginDisplayName=Local recording\nMaxInputsAllowed=At most\n= {maxInputs}\n");
+            File.WriteAllText(beside, "PluginDisplayName=Local recording\n#OldName=Old\n= recording\nMaxInputsAllowed=At most\n= {maxInputs}\n");
             try
             {
                 LoadLocale();
@@ -226,6 +226,14 @@ namespace Tests
             var manikin = PluginHost.Manikin;
             var sessionId = PluginHost.StartRecording();
             Meteor.StopCurrentRecordingSession().GetAwaiter().GetResult();
+            // Session files that cannot be listed leave them unlocked for a later try.
+            Directory.Move(manikin.SessionFolder, manikin.SessionFolder + ".away");
+            try
+            {
+                ((ParameterAppEvent)manikin.GetParameterAppEvent("SAPS_debriefFilesReady")).Trigger();
+                Assert.Equal(false, manikin.GetParameter("SAPS_debriefFilesLocked").ObjectValue);
+            }
+            finally { Directory.Move(manikin.SessionFolder + ".away", manikin.SessionFolder); }
             foreach (var name in new[] { "EventLog.xml", "VitalSignsLog.xml", "DeviceInfo.xml", "playback.xml" })
                 File.WriteAllText(Path.Combine(manikin.SessionFolder, name), "<" + name.Replace(".", "") + "/>");
 
@@ -242,11 +250,17 @@ namespace Tests
         [Fact]
         public void P10_CloseEndsTheUpdateThread()
         {
+            var sessionId = PluginHost.StartRecording();
             var service = new ManikinService(PluginHost.Manikin);
             var thread = (System.Threading.Thread)typeof(ManikinService).GetField("_updateThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(service);
             Assert.True(thread.IsAlive);
+            // What is still queued at close is sent.
+            var pending = (System.Collections.Generic.IList<SimEvent>)typeof(ManikinService).GetField("_pendingEvents", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(service);
+            pending.Add(new SimEvent { PatientTime = 1, Text = "Queued at close" });
             service.PrepareToClose();
             Assert.False(thread.IsAlive);
+            Meteor.StopCurrentRecordingSession().GetAwaiter().GetResult();
+            Assert.Contains("Queued at close", Encoding.UTF8.GetString(PluginHost.Server.Files[sessionId]["SESSION_LOG/SessionLog.xml"]));
         }
 
         [Fact]

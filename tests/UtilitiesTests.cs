@@ -44,6 +44,10 @@ namespace Tests
 
             Assert.Contains(text + " of 2", console.ToString());
             var file = Path.Combine(Log.LogPath, "Debug.log");
+            Assert.Equal(file, Log.CurrentLogFile);
+            var xml = "<root>\n" + string.Join("\n", Enumerable.Range(1, 400).Select(i => i == 200 ? "<bad" : "<i>line" + i + "</i>")) + "\n</root>";
+            var xmlError = Assert.Throws<System.Xml.XmlException>(() => new System.Xml.XmlDocument().LoadXml(xml));
+            Assert.Contains("line199", Log.XmlParseExceptionContext(xmlError, xml));
             using (var reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
                 Assert.Contains(text, reader.ReadToEnd());
 
@@ -67,13 +71,14 @@ namespace Tests
             public bool DebugMode => GetValue(() => DebugMode, false);
             public string Name => GetValue(() => Name, "none");
             public IComparable Rank => GetValue(() => Rank, (IComparable)null);
+            public int? Limit => GetValue(() => Limit, (int?)null);
         }
 
         [Fact]
         public void U2_ConfigurationFromJsonFilesAndFlags()
         {
             var folder = NewFolder();
-            File.WriteAllText(Path.Combine(folder, "a.json"), "{\"Retries\": \"3\", \"TimeoutSeconds\": 90, \"Name\": \"first\", \"Rank\": 5}");
+            File.WriteAllText(Path.Combine(folder, "a.json"), "{\"Retries\": \"3\", \"TimeoutSeconds\": 90, \"Name\": \"first\", \"Rank\": 5, \"Limit\": 4}");
             File.WriteAllText(Path.Combine(folder, "b.json"), "{\"name\": \"second\"}");
             File.WriteAllText(Path.Combine(folder, "Debug-Mode.txt"), "");
             var settings = new Settings();
@@ -85,6 +90,7 @@ namespace Tests
             Assert.Equal("second", settings.Name);
             Assert.True(settings.DebugMode);
             Assert.Equal("5", settings.Rank?.ToString());
+            Assert.Equal(4, settings.Limit);
             Assert.Throws<ArgumentException>(() => settings.LoadFile(Path.Combine(folder, "a.xml")));
             Assert.ThrowsAny<Exception>(() => settings.LoadJson("{not json"));
         }
@@ -121,7 +127,24 @@ namespace Tests
             var path = Path.Combine(NewFolder(), "sample.xml");
             XmlUtil.Serialize(path, new Sample { Name = "file", Count = 5 });
             using (var stream = File.OpenRead(path))
+            {
                 Assert.Equal(5, XmlUtil.Deserialize<Sample>(stream).Count);
+                // Another reader holds the file open with read sharing.
+                Assert.Equal(5, XmlUtil.InterLockedDeserialize<Sample>(path, out _, "u3-sample").Count);
+            }
+
+            var previous = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                var doc = new System.Xml.XmlDocument();
+                doc.LoadXml("<p v=\"2.5\" d=\"1.25\"><n>99999999999</n></p>");
+                Assert.Equal(2.5m, XmlUtil.GetAttributeDecimal(doc.DocumentElement, "v", 0));
+                Assert.Equal(1.25, XmlUtil.GetAttributeDouble(doc.DocumentElement, "d", 0));
+                Assert.Same(doc.DocumentElement, XmlUtil.GetChildElement(doc, "p"));
+                Assert.Equal(-1, XmlUtil.GetInt32(XmlUtil.GetChildElement(doc.DocumentElement, "n"), -1));
+            }
+            finally { Thread.CurrentThread.CurrentCulture = previous; }
         }
 
         [Fact]
@@ -143,11 +166,22 @@ namespace Tests
             calls = 0;
             Assert.ThrowsAny<Exception>(() => RetryUtil.Retry(2, TimeSpan.Zero, "always", () => { calls++; throw new IOException("down"); }));
             Assert.Equal(2, calls);
+            var handled = 0;
+            Assert.ThrowsAny<Exception>(() => RetryUtil.Retry(3, TimeSpan.Zero, "always", () => throw new IOException("down"), () => handled++));
+            Assert.Equal(1, handled);
 
             var ran = new ManualResetEventSlim();
             ThreadUtil.Start("worker", () => ran.Set());
             Assert.True(ran.Wait(5000));
             Assert.True(ThreadUtil.WaitUntil(() => ran.IsSet, TimeSpan.FromSeconds(1)));
+            using (var errors = new LogBuffer(typeof(ThreadUtil)))
+            {
+                var ended = new ManualResetEventSlim();
+                Func<int> work = () => 1;
+                work.BeginInvoke(r => { ThreadUtil.GenericEndInvoke(r); ended.Set(); }, work);
+                Assert.True(ended.Wait(5000));
+                Assert.False(errors.HasText("GenericEndInvoke used"));
+            }
 
             using (var sleeper = new Sleeper())
             {
@@ -162,6 +196,12 @@ namespace Tests
             queue.AddFront(0);
             queue.CompleteAdding();
             Assert.Equal(new[] { 0, 1 }, queue.ToArray());
+            // A consumer waiting on an empty queue ends when adding completes.
+            var empty = new BlockingQueue<int>();
+            var consumer = System.Threading.Tasks.Task.Run(() => empty.ToArray());
+            Thread.Sleep(100);
+            empty.CompleteAdding();
+            Assert.Empty(consumer.Result);
 
             var executor = new TaskExecutor("disposed");
             executor.Dispose();
@@ -198,6 +238,13 @@ namespace Tests
             public string Fail(string message) => throw new LocalizedException(message);
         }
 
+        public class Factory
+        {
+            public int? Count { get; set; }
+            public object Make() => null;
+            public T Make<T>(T seed) => seed;
+        }
+
         [Fact]
         public void U7_U17_ProxyLogsAndHidesInternalErrorsButPassesClientOnes()
         {
@@ -208,6 +255,12 @@ namespace Tests
             var shown = Assert.Throws<LocalizedException>(() => proxy.Fail("Please log in again"));
             Assert.Equal("Please log in again", shown.Message);
             Assert.Equal(Environment.MachineName, ReflectionUtil.GetPropertyValue<string>(typeof(Environment), null, "MachineName"));
+            Assert.True(ReflectionUtil.CallIfExists(typeof(GC), "Collect"));
+            var factory = new Factory();
+            Assert.Equal(5, ReflectionUtil.ExecuteMethodWithReturnValue<int>(factory, "Make", 5));
+            ReflectionUtil.SafeSetValue(factory, typeof(Factory).GetProperty("Count"), 3);
+            Assert.Equal(3, factory.Count);
+            Assert.True(typeof(List<int>).Implements(typeof(IList<int>)));
         }
 
         [Fact]

@@ -15,11 +15,11 @@ namespace IxroTia.Utilites
         public IEnumerator<T> GetEnumerator()
         {
             // Enumerating consumes items and blocks while both sides are empty. It ends only after
-            // CompleteAdding once both sides are drained.
+            // CompleteAdding once both sides are drained, also when that comes while it waits.
             while (!IsCompleted)
             {
                 T item;
-                BlockingCollection<T>.TakeFromAny(new[] {_stack, _queue}, out item);
+                if (BlockingCollection<T>.TryTakeFromAny(new[] {_stack, _queue}, out item, System.Threading.Timeout.Infinite) < 0) yield break;
                 yield return item;
             }
         }
@@ -33,13 +33,14 @@ namespace IxroTia.Utilites
         {
             // After CompleteAdding, adds are silently dropped instead of throwing.
             if (_stack.IsAddingCompleted) return;
-            _stack.Add(item);
+            // CompleteAdding on another thread can still come between the check and the add.
+            try { _stack.Add(item); } catch (System.InvalidOperationException) { }
         }
 
         public void AddBack(T item)
         {
             if (_queue.IsAddingCompleted) return;
-            _queue.Add(item);
+            try { _queue.Add(item); } catch (System.InvalidOperationException) { }
         }
 
         public bool IsCompleted { get { return _stack.IsCompleted && _queue.IsCompleted; } }

@@ -54,9 +54,8 @@ namespace IxroTia.Utilites
         /// </summary>
         public static void ClearCache()
         {
-            // Not taken under the lock the constructors use, so clearing while another thread
-            // constructs can corrupt the dictionary.
-            _cachedCRC32Tables.Clear();
+            lock (_cachedCRC32Tables)
+                _cachedCRC32Tables.Clear();
         }
 
         #region cacheTable with proper locking

@@ -22,10 +22,10 @@ namespace IxroTia.Utilites
                 options.Resources = new List<string>();
             }
 
-            // Each resource becomes its own switch, e.g. [a.txt, b.png] gives "/resource:a.txt
-            // /resource:b.png".
-            var args = $"/platform:anycpu /out:{options.OutputName} {options.CodeFilePath} "
-                                       + $"{options.Resources.FoldToDelimitedList(f=> $"/resource:{f}", ' ')} ";
+            // Each resource becomes its own switch, e.g. [a.txt, b.png] gives "/resource:"a.txt"
+            // /resource:"b.png"". Paths are quoted, so one with spaces stays one argument.
+            var args = $"/platform:anycpu /out:\"{options.OutputName}\" \"{options.CodeFilePath}\" "
+                                       + $"{options.Resources.FoldToDelimitedList(f=> $"/resource:\"{f}\"", ' ')} ";
 
             var output = ProcessUtil.ExecuteProcessAndGetResults(csc, args);
 

@@ -171,7 +171,7 @@ namespace IxroTia.Utilites {
                 {
                     result = isTimeSpan
                       ? TimeSpan.FromSeconds(Convert.ToDouble(result))
-                      : Convert.ChangeType(result, type);
+                      : Convert.ChangeType(result, Nullable.GetUnderlyingType(type) ?? type);
                     
                     lock (_settings)
                     {

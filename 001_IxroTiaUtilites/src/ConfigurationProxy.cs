@@ -111,6 +111,13 @@ namespace IxroTia.Utilites
 			}
 			else
 			{
+				// The default ConfigurationManager's collection is read-only: merge into a copy of it.
+				if (_connectionStrings.IsReadOnly())
+				{
+					var copy = new ConnectionStringSettingsCollection();
+					_connectionStrings.Cast<ConnectionStringSettings>().ForEach(c => copy.Add(new ConnectionStringSettings(c.Name, c.ConnectionString, c.ProviderName)));
+					_connectionStrings = copy;
+				}
 				// ReSharper disable once AccessToModifiedClosure
 				configuration.ConnectionStrings.ConnectionStrings.Cast<ConnectionStringSettings>().ForEach(_connectionStrings.Add);
 			}
@@ -127,13 +134,13 @@ namespace IxroTia.Utilites
 		/// </summary>
 		public static Configuration Configuration
 		{
-			// Write-only. It replaces app settings and connection strings but leaves
-			// _configuration alone, so GetNameValueSection still reads sections from the file
-			// Initialize chose.
+			// Write-only. It replaces app settings, connection strings and the file that
+			// GetNameValueSection reads sections from, so Initialize no longer runs.
 			set
 			{
 				SetAppSettings(value.AppSettings.Settings);
 				_connectionStrings = value.ConnectionStrings.ConnectionStrings;
+				_configuration = value;
 			}
 		}
 
@@ -190,16 +197,18 @@ namespace IxroTia.Utilites
 		//  Same logic as Castle.Facilities.CoolStorage.Helpers.ConfigurationFileHelper.GetNameValueSection()
 		public static NameValueCollection GetNameValueSection(string sectionName)
 		{
-			// The cache is not locked, and a missing section is cached as null, so a section added
-			// later is never seen.
-			if (_nameValueSectionCache == null) _nameValueSectionCache = new Dictionary<string, NameValueCollection>();
-			NameValueCollection result;
-			if (!_nameValueSectionCache.TryGetValue(sectionName, out result))
+			// A missing section is cached as null, so a section added later is never seen.
+			lock (_initializeLock)
 			{
-				result = GetNameValueSectionImpl(sectionName);
-				_nameValueSectionCache[sectionName] = result;
+				if (_nameValueSectionCache == null) _nameValueSectionCache = new Dictionary<string, NameValueCollection>();
+				NameValueCollection result;
+				if (!_nameValueSectionCache.TryGetValue(sectionName, out result))
+				{
+					result = GetNameValueSectionImpl(sectionName);
+					_nameValueSectionCache[sectionName] = result;
+				}
+				return result;
 			}
-			return result;
 		}
 		private static NameValueCollection GetNameValueSectionImpl(string sectionName)
 		{

@@ -15,7 +15,7 @@ namespace IxroTia.Utilites
 		public static ConsoleKeyInfo ReadKey(params ConsoleKey[] oneOf) {
 			while (true)
 			{
-				var k = Console.ReadKey();
+				var k = Console.ReadKey(true);
 				if (oneOf.Contains(k.Key))
 				{
 					Console.Write(k.KeyChar);
@@ -44,7 +44,8 @@ namespace IxroTia.Utilites
 					Console.WriteLine();
 					return true;
 				}
-				if (response == "n") {
+				// The end of input (null) answers no, as nobody is left to answer.
+				if (response == "n" || response == null) {
 					if (!string.IsNullOrEmpty(failure)) {
 						Console.WriteLine();
 						Console.WriteLine("{0}", failure);

@@ -116,9 +116,9 @@ namespace IxroTia.Utilites
 			ObjectCache cache = MemoryCache.Default;
 			if (cache == null || ExecutionEnvironment.Development)
 			{
-				// Unlike the Try and Set paths, these fake-cache reads and removals are not done
-				// under _fakeSync.
-				return FakeCache.ContainsKey(key);
+				// Under _fakeSync, as in the Try and Set paths.
+				lock (_fakeSync)
+					return FakeCache.ContainsKey(key);
 			}
 			return cache.Contains(key);
 		}
@@ -128,7 +128,8 @@ namespace IxroTia.Utilites
 			ObjectCache cache = MemoryCache.Default;
 			if (cache == null || ExecutionEnvironment.Development)
 			{
-				FakeCache.Remove(key);
+				lock (_fakeSync)
+					FakeCache.Remove(key);
 				return;
 			}
 			cache.Remove(key);

@@ -10,8 +10,9 @@ namespace IxroTia.Utilites
 
         public void Start(TimeSpan period)
         {
-            // The first tick fires after one period. Calling Start again replaces the timer
-            // without disposing the old one.
+            // The first tick fires after one period. Calling Start again disposes the old timer
+            // and replaces it.
+            _timer?.Dispose();
             _timer = new Timer(CallBack, null, period, period);
         }
 

@@ -54,6 +54,7 @@ namespace IxroTia.Utilites
 							TimeWritten = logEntry.TimeWritten
 						}
 						);
+				log.Dispose();
 			}
 
 			EventLogShortEntry[] shortLogArray = shortLog.ToArray();

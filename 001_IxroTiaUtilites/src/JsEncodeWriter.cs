@@ -133,7 +133,19 @@ namespace IxroTia.Utilites
       if (!value.GetType().IsPrimitive)
         throw new ArgumentException("WriteNative doesn't support " + value.GetType().FullName + " instances.");
 
-      Write(value.ToString());
+      if (value is bool)
+      {
+        WriteUnsafe((bool) value ? "true" : "false");
+        return;
+      }
+      if (value is char)
+      {
+        WriteUnsafe("'");
+        Write((char) value);
+        WriteUnsafe("'");
+        return;
+      }
+      Write(Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture));
     }
 
     public override IFormatProvider FormatProvider => _internalWriter.FormatProvider;

@@ -1612,11 +1612,14 @@ namespace IxroTia.Utilites
                     message = message + ": " + ListUtil.ToList(args);
                 }
             }
-            if (_configurationErrors == null)
+            lock (_syncRoot)
             {
-                _configurationErrors = new HashSet<string>();
+                if (_configurationErrors == null)
+                {
+                    _configurationErrors = new HashSet<string>();
+                }
+                _configurationErrors.Add(message);
             }
-            _configurationErrors.Add(message);
         }
 
         /// <summary>
@@ -1628,9 +1631,12 @@ namespace IxroTia.Utilites
             {
                 // Returns a copy, so callers can enumerate it while new errors are being added;
                 // null means no configuration error has been logged.
-                if (_configurationErrors != null)
-                    return _configurationErrors.ToList();
-                return null;
+                lock (_syncRoot)
+                {
+                    if (_configurationErrors != null)
+                        return _configurationErrors.ToList();
+                    return null;
+                }
             }
         }
 
@@ -1651,11 +1657,9 @@ namespace IxroTia.Utilites
         {
             get
             {
-                // Casts the first root appender to FileAppender, so this depends on the root's
-                // first appender being a file appender.
-                return
-                    ((FileAppender)
-                        ((Hierarchy)LogManager.GetRepository()).Root.Appenders[0]).File;
+                // The first file appender of the repository, also one nested in a forwarding
+                // appender as in the built-in default configuration.
+                return LogManager.GetRepository().GetAppenders().OfType<FileAppender>().First().File;
             }
         }
 
@@ -2315,7 +2319,7 @@ namespace IxroTia.Utilites
         }
 
         /// <summary>
-        /// Returns a shortened excerpt of the xml for long documents; otherwise the xml itself.
+        /// Returns the ten lines around the error line for long documents; otherwise the xml itself.
         /// </summary>
         /// <param name="ex"></param>
         /// <param name="xml"></param>
@@ -2323,7 +2327,7 @@ namespace IxroTia.Utilites
         public static string XmlParseExceptionContext(XmlException ex, string xml)
         {
             return xml.Length > 4096
-                ? xml.Split('\r', '\n').Take(10).Union(new[] {"..."}).Skip(ex.LineNumber - 15).Take(10).Union(new[]
+                ? new[] {"..."}.Concat(xml.Split(new[] {"\r\n", "\r", "\n"}, StringSplitOptions.None).Skip(ex.LineNumber - 6).Take(10)).Concat(new[]
                         {
                             "..."
                         }).ToLines()

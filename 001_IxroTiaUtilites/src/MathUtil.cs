@@ -279,7 +279,7 @@ namespace IxroTia.Utilites
                 throw new ArgumentNullException(nameof(base36));
 
             // Only the digit count is checked here. A value with as many digits as MaxBase36 but
-            // larger than it is handled by the loop below.
+            // larger than it overflows in the checked sum below and is rejected.
             if (base36.Length > MaxBase36.Length)
                 throw new ArgumentOutOfRangeException($"The maximum Base36 value is {MaxBase36}.  {base36} has too many digits.");
 
@@ -301,7 +301,7 @@ namespace IxroTia.Utilites
                     else
                         throw new InvalidCastException($"Can not convert {base36} to ulong since {digit} is not a valid Base36 digit.");
 
-                    result += (ulong)Math.Pow(36, i) * (ulong)value;
+                    result = checked(result + (ulong)Math.Pow(36, i) * (ulong)value);
                 }
 
                 return result;

@@ -28,16 +28,17 @@ namespace IxroTia.Utilites
         public static string Join(this IEnumerable<string> sourceList, string seperator)
         {
             var sb = new StringBuilder();
+            var first = true;
 
             foreach (var item in sourceList)
             {
-                // The separator depends on the builder's length, so empty leading items add none.
-                // For example, {"", "a"} joined with "," gives "a". Empty input gives an empty
-                // string.
-                if (sb.Length > 0)
+                // Every item but the first is preceded by the separator, empty ones too. For
+                // example, {"", "a"} joined with "," gives ",a". Empty input gives an empty string.
+                if (!first)
                 {
                     sb.Append(seperator);
                 }
+                first = false;
                 sb.Append(item);
             }
 

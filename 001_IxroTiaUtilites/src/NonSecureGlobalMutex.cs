@@ -33,8 +33,8 @@ namespace IxroTia.Utilites
         }
 
         /// <summary>
-        /// Only this constructor adds the Global\ prefix; the others pass the name unchanged. A
-        /// null name throws here.
+        /// Every constructor adds the Global\ prefix, so processes of all sessions share the
+        /// mutex. A null name throws here.
         /// </summary>
         public NonSecureGlobalMutex(bool initiallyOwned, string name, out bool createdNew)
         {
@@ -51,13 +51,13 @@ namespace IxroTia.Utilites
         public NonSecureGlobalMutex(bool initiallyOwned, string name)
         {
             bool dummy;
-            _mutex = CreateMutex(initiallyOwned, name, out dummy);
+            _mutex = CreateMutex(initiallyOwned, name.StartsWith(GLOBAL_PREFIX) ? name : GLOBAL_PREFIX + name, out dummy);
         }
 
         public NonSecureGlobalMutex(string name)
         {
             bool dummy;
-            _mutex = CreateMutex(false, name, out dummy);
+            _mutex = CreateMutex(false, name.StartsWith(GLOBAL_PREFIX) ? name : GLOBAL_PREFIX + name, out dummy);
         }
 
         private static Mutex CreateMutex(bool initiallyOwned, string name, out bool createdNew)

@@ -142,8 +142,8 @@ namespace IxroTia.Utilites
 		}
 
 		/// <summary>
-		/// Returns the input unchanged when it is outside the project root or equals the root
-		/// itself; null yields null.
+		/// Returns the input unchanged when it is outside the project root (a sibling folder whose
+		/// name only begins with the root's is outside too) or equals the root itself; null yields null.
 		/// </summary>
 		public static string TrimToRelativeFromProjectRoot(string absolutePath)
 		{
@@ -152,7 +152,8 @@ namespace IxroTia.Utilites
 
 			var projectRoot = GetProjectRootFolderFullPath();
 			if (!absolutePath.StartsWith(projectRoot, StringComparison.InvariantCultureIgnoreCase) ||
-				 absolutePath.Equals(projectRoot, StringComparison.InvariantCultureIgnoreCase))
+				 absolutePath.Equals(projectRoot, StringComparison.InvariantCultureIgnoreCase) ||
+				 absolutePath.IndexOfAny(new[] {Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar}, projectRoot.Length) != projectRoot.Length)
 				return absolutePath;
 
 			return absolutePath.Substring(projectRoot.Length).TrimStart(Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar);

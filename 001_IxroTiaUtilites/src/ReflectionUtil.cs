@@ -130,16 +130,20 @@ namespace IxroTia.Utilites
 			if (string.IsNullOrEmpty(method))
 				throw new ArgumentNullException("method");
 
-			object instance;
-			try
+			object instance = null;
+			// An instance is created only for an instance method, so the type needs a
+			// parameterless constructor only then.
+			var m = target.GetMethod(method, new Type[] {});
+			if (m != null && !m.IsStatic)
 			{
-				// An instance is always created, even when the method is static, so the type needs
-				// a parameterless constructor either way.
-				instance = Activator.CreateInstance(target);
-			}
-			catch (Exception ex)
-			{
-				throw new ArgumentException(string.Format("Unable to create an instance of '{0}'.", target.FullName), ex);
+				try
+				{
+					instance = Activator.CreateInstance(target);
+				}
+				catch (Exception ex)
+				{
+					throw new ArgumentException(string.Format("Unable to create an instance of '{0}'.", target.FullName), ex);
+				}
 			}
 
 			return CallIfExists(target, instance, method, out result);
@@ -1037,10 +1041,9 @@ namespace IxroTia.Utilites
 			object setValue;
 			try
 			{
-				// Convert.ChangeType needs the value to implement IConvertible, so a value of a
-				// non-convertible type is refused and logged here even when it could be assigned
-				// directly.
-				setValue = Convert.ChangeType(value, property.PropertyType);
+				// A value that can be assigned directly is set as it is. Otherwise Convert.ChangeType
+				// needs it to implement IConvertible, and a nullable property takes its underlying type.
+				setValue = property.PropertyType.IsInstanceOfType(value) ? value : Convert.ChangeType(value, Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType);
 			}
 			catch (Exception ex)
 			{
@@ -1187,10 +1190,10 @@ namespace IxroTia.Utilites
 			if (methodSelectionA.Count() == 0)
 				throw new ArgumentException(string.Format("generic method '{0}' on class '{1}' was not found.", methodName, type), "methodName");
 
-			// MakeGenericMethod throws for any method with this name that is not a generic
-			// definition taking one type parameter, so every public overload with this name must
-			// be generic with one type parameter.
+			// Only generic definitions taking one type parameter are considered, as
+			// MakeGenericMethod throws for any other overload with this name.
 			var methodSelectionB = methodSelectionA.Where(m => m.Name == methodName
+			                                                   && m.IsGenericMethodDefinition && m.GetGenericArguments().Length == 1
 			                                                   && MethodParametersMatchArguments(m.MakeGenericMethod(typeof (T)).GetParameters(), args));
 			// Each query below re-runs the whole filter and MakeGenericMethod, because the
 			// sequence is deferred and is enumerated again by every Count and by Single.

@@ -13,7 +13,7 @@ namespace IxroTia.Utilites
 
 		public override String ToString()
 		{
-			return String.Format("{0}, {1} KeyValues, {2} SubKeys", FullPath, KeyValues.Count, SubKeys.Count);
+			return String.Format("{0}, {1} KeyValues, {2} SubKeys", FullPath, KeyValues?.Count ?? 0, SubKeys?.Count ?? 0);
 		}
 
 		public RegistryNode FindNodeWithKeys<T>(Func<RegistryKeyValue, T> preProcessor, Func<T, bool> predicate) where T : class

@@ -113,8 +113,8 @@ namespace IxroTia.Utilites
                         break;
                     }
 
-                    // This runs after every failed attempt except the last, so a failing
-                    // exceptionAction cannot stop the retries.
+                    // This runs once, after the first failed attempt that is not the last, so a
+                    // failing exceptionAction cannot stop the retries.
                     try
                     {
                         if (exceptionAction != null) exceptionAction();
@@ -124,6 +124,7 @@ namespace IxroTia.Utilites
                         //log it, but we don't want this to impact anything else
                         Log.Error(typeof(RetryUtil), "Exception handler threw an exception", ex2);
                     }
+                    exceptionAction = null;
 
                     // In async mode i is always 0 because each call starts a fresh loop. The
                     // sentinel makes the warning report remaining tries instead of a count.

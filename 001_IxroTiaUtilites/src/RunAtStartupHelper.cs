@@ -82,10 +82,11 @@ namespace IxroTia.Utilites
 
         public static void Shutdown()
         {
-            if (_runables == null) return;
-            // Shutdown locks on the array itself, so a second check inside the lock guards against
-            // two Shutdown calls racing each other.
-            lock (_runables)
+            var runables = _runables;
+            if (runables == null) return;
+            // Shutdown locks on the array it read, so a second check inside the lock guards
+            // against two Shutdown calls racing each other.
+            lock (runables)
             {
                 if (_runables == null) return;
                 foreach (IRunAtStartup r in _runables)

@@ -25,14 +25,14 @@ namespace IxroTia.Utilites
 
         public bool GetIsRunning(string displayName)
         {
-            var controller = new ServiceController(displayName);
+            using var controller = new ServiceController(displayName);
             // StartPending also counts as running.
             return (controller.Status == ServiceControllerStatus.Running || controller.Status == ServiceControllerStatus.StartPending);
         }
 
         public void Start(string displayName)
         {
-            var controller = new ServiceController(displayName);
+            using var controller = new ServiceController(displayName);
             // Start is issued only from Stopped or StopPending. Any other state goes straight to
             // the final status check.
             if (controller.Status == ServiceControllerStatus.Stopped || controller.Status == ServiceControllerStatus.StopPending)
@@ -52,7 +52,7 @@ namespace IxroTia.Utilites
 
         public void Stop(string displayName)
         {
-            var controller = new ServiceController(displayName);
+            using var controller = new ServiceController(displayName);
             if (controller.Status == ServiceControllerStatus.StartPending || controller.Status == ServiceControllerStatus.Running)
             {
                 controller.Stop();
@@ -100,12 +100,14 @@ namespace IxroTia.Utilites
         public ServiceStartMode GetStartMode(string displayName)
         {
             string sName = GetServiceName(displayName);
+            if (sName == null)
+                throw new ServiceException(string.Format("Service {0} is not installed.", displayName));
             var path = string.Format(@"System\CurrentControlSet\Services\{0}", sName);
-            var regKey = Registry.LocalMachine.OpenSubKey(path);
+            using var regKey = Registry.LocalMachine.OpenSubKey(path);
             var regValue = regKey.GetValue("Start");
             // The registry Start value maps to a mode as 2 for Automatic, 3 for Manual and 4 for
-            // Disabled.
-            switch ((int)regValue)
+            // Disabled; a missing value is invalid too.
+            switch (regValue as int?)
             {
                 case 2:
                     return ServiceStartMode.Automatic;

@@ -60,6 +60,7 @@ namespace IxroTia.Utilites
             }
 
             var regValue = (string)regKey.GetValue("ImagePath");
+            regKey.Close();
             // ImagePath may contain arguments and quotes, so only the executable part is kept.
             var exePath = PathUtil.GetExecutablePathFromCommandLine(regValue.Trim());
             lock (_executablePathByServiceName)
@@ -294,6 +295,8 @@ namespace IxroTia.Utilites
         public static ServiceStartMode GetServiceStartMode(string serviceName)
         {
             ValidateService(serviceName);
+            // WMI looks services up by name, so a display name is turned into the service name.
+            using (var controller = new ServiceController(serviceName)) serviceName = controller.ServiceName;
             var service = new ManagementObject(new ManagementPath("Win32_Service.Name='" + serviceName + "'"));
             var startModeString = service["StartMode"].ToString();
             // Any start mode other than Disabled or Manual is reported as Automatic.
@@ -343,14 +346,16 @@ namespace IxroTia.Utilites
             }
 
             //Getting object of Service class from WMI namespace    
-
+            using (var controller = new ServiceController(serviceName)) serviceName = controller.ServiceName;
             var service = new ManagementObject(new ManagementPath("Win32_Service.Name='" + serviceName + "'"));
 
             //Creating arguments for change method we will use
             var methodArgs = new object[] { mode.ToString() };
             // The start mode is changed through the WMI ChangeStartMode method, passing the enum
-            // name as its argument.
-            service.InvokeMethod("ChangeStartMode", methodArgs);
+            // name as its argument; a non-zero return code is a failure.
+            var returnCode = Convert.ToUInt32(service.InvokeMethod("ChangeStartMode", methodArgs));
+            if (returnCode != 0)
+                throw new ServiceException(string.Format("Changing the start mode of {0} to {1} failed with code {2}.", serviceName, mode, returnCode));
         }
 
         public static void DisableTask(string taskName)

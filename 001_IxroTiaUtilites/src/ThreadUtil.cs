@@ -89,7 +89,7 @@ namespace IxroTia.Utilites
                     return;
                 }
 
-                endInvokeMethodInfo.Invoke(state, new object[0]);
+                endInvokeMethodInfo.Invoke(state, new object[] { result });
             }
             catch (Exception exc)
             {

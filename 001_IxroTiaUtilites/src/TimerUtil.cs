@@ -28,11 +28,12 @@ namespace IxroTia.Utilites
         public static Timer OneTime(TimeSpan due, Action callback)
         {
             TimerContainer container = new TimerContainer() {Callback = callback};
-            // A period of -1 ms disables repeating, so the callback fires only once.
-            Timer timer = new Timer(OneTimeCallback, container, due, TimeSpan.FromMilliseconds(-1));
-            // Set after construction; with a zero due time the callback can run before this line,
-            // find Timer null and skip the dispose.
+            // The timer starts only once the container holds it, so even a zero due time finds
+            // Timer set and disposes it. A period of -1 ms disables repeating, so the callback
+            // fires only once.
+            Timer timer = new Timer(OneTimeCallback, container, Timeout.Infinite, Timeout.Infinite);
             container.Timer = timer;
+            timer.Change(due, TimeSpan.FromMilliseconds(-1));
             return timer;
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 namespace IxroTia.Utilites
 {
@@ -8,9 +9,9 @@ namespace IxroTia.Utilites
 
         public static bool Implements(this Type type, Type interfaceType)
         {
-            // Looks the interface up by its full name, so generic or nested names must match
-            // exactly as reflection reports them.
-            return type.GetInterface(interfaceType.FullName) != null;
+            // Compared as types, so a closed generic interface matches itself, and an open one
+            // any of its closed forms.
+            return type.GetInterfaces().Any(i => i == interfaceType || i.IsGenericType && i.GetGenericTypeDefinition() == interfaceType);
         }
 
         #endregion

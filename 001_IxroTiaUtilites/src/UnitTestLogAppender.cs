@@ -46,13 +46,15 @@ namespace IxroTia.Utilites
 		#region Methods
 
 		/// <summary>
-		/// Drops all pending expectations; it does not take _sync, so a concurrent DoAppend can
-		/// still be reading the old dictionaries.
+		/// Drops all pending expectations, under the lock that DoAppend takes.
 		/// </summary>
 		public static void Clear()
 		{
-			_stringsToExpect = null;
-			_regexesToExpect = null;
+			lock (_sync)
+			{
+				_stringsToExpect = null;
+				_regexesToExpect = null;
+			}
 		}
 
 		public static void Debug(string text)
@@ -154,29 +156,30 @@ namespace IxroTia.Utilites
 				List<string> stringsToMatch;
 				if (_stringsToExpect != null && _stringsToExpect.TryGetValue(loggingEvent.Level, out stringsToMatch))
 				{
+					var pending = stringsToMatch.Count;
 					if (CheckExpectations(loggingEvent.RenderedMessage, stringsToMatch, CheckExpectation))
 					{
 						// The level entry is removed only after its last expectation is met.
 						_stringsToExpect.Remove(loggingEvent.Level);
 					}
 
-					// An event counts as handled whenever its level has expectations, even if no
-					// expectation matched.
-					ignored = true;
+					// An event counts as handled only when it consumed an expectation.
+					ignored = stringsToMatch.Count < pending;
 				}
 
 				List<Regex> regexesToMatch;
 				if (_regexesToExpect != null && _regexesToExpect.TryGetValue(loggingEvent.Level, out regexesToMatch))
 				{
+					var pending = regexesToMatch.Count;
 					if (CheckExpectations(loggingEvent.RenderedMessage, regexesToMatch, CheckExpectation))
 					{
 						_regexesToExpect.Remove(loggingEvent.Level);
 					}
 
-					ignored = true;
+					ignored |= regexesToMatch.Count < pending;
 				}
 
-				// The flag is named ignored, but true means the level was expected, hence the
+				// The flag is named ignored, but true means an expectation was met, hence the
 				// MATCHED label.
 				_history.AppendLine(string.Format("{0}: {1}", ignored ? "MATCHED" : "IGNORED", loggingEvent.RenderedMessage));
 			}

@@ -27,6 +27,8 @@ namespace IxroTia.Utilites
         public void Start(string queryStr = null)
         {
             var query = queryStr ?? GenerateWmiQueryString();
+            // A watcher from an earlier Start is stopped first.
+            if (_deviceCreationWatcher != null) Stop();
 
             // Create event query to be able to receive new device events
             _deviceCreationWatcher = new ManagementEventWatcher(query);
@@ -44,6 +46,7 @@ namespace IxroTia.Utilites
             // Stop listening for events
             _deviceCreationWatcher.EventArrived -= DeviceChangeEventReceived;
             _deviceCreationWatcher.Stop();
+            _deviceCreationWatcher.Dispose();
         }
 
         private string GenerateWmiQueryString()

@@ -90,9 +90,8 @@ namespace IxroTia.Utilites
 
         public static void CreateWindowsUserIfDoesNotExist(string domain, string userName, string password, bool passwordNeverExpires = false)
         {
-            // The existence check always runs against the local machine, whatever domain is
-            // passed.
-            if (!UserExistsInLocalDomain(userName))
+            // The existence check runs against the same machine the account is created on.
+            if (UserPrincipal.FindByIdentity(GetDomain(domain), userName) == null)
             {
                 var up = new UserPrincipal(GetDomain(domain), userName, password, true);
                 up.PasswordNeverExpires = passwordNeverExpires;

@@ -579,9 +579,8 @@ namespace IxroTia.Utilites
          if ( attr == null ) return defaultValue;
          try
          {
-            // Decimal.Parse uses the current culture, so the decimal separator depends on the
-            // thread's culture.
-            return Decimal.Parse(attr.Value);
+            // XML writes decimals with a dot, whatever the thread's culture.
+            return Decimal.Parse(attr.Value, System.Globalization.CultureInfo.InvariantCulture);
          }
          catch ( Exception xceptn )
          {
@@ -630,8 +629,8 @@ namespace IxroTia.Utilites
          if ( attr == null ) return defaultValue;
          try
          {
-            // Double.Parse uses the current culture, just as the decimal reader does.
-            return Double.Parse(attr.Value);
+            // Read invariant, just as the decimal reader does.
+            return Double.Parse(attr.Value, System.Globalization.CultureInfo.InvariantCulture);
          }
          catch ( Exception xceptn )
          {
@@ -836,7 +835,7 @@ namespace IxroTia.Utilites
 
          // Names are compared by reference against the document's name table. A name that was
          // never added cannot match any child, so null comes back at once.
-         string interned_name = parent.OwnerDocument.NameTable.Get(elementName);
+         string interned_name = (parent as XmlDocument ?? parent.OwnerDocument).NameTable.Get(elementName);
          if ( interned_name == null ) return null;
 
          foreach ( XmlNode node in parent )
@@ -871,14 +870,18 @@ namespace IxroTia.Utilites
       public static int GetInt32( XmlNode node, int defaultValue )
       {
          string text = GetText(node);
-         // GetText never returns null, so blank text reaches Parse. Only FormatException is
-         // caught, so an out-of-range number still throws OverflowException.
+         // GetText never returns null, so blank text reaches Parse. Text that is no number, or
+         // one out of range, gives defaultValue.
          if ( text == null ) return defaultValue;
          try
          {
             return Int32.Parse(text.Trim());
          }
          catch ( FormatException )
+         {
+            return defaultValue;
+         }
+         catch ( OverflowException )
          {
             return defaultValue;
          }
@@ -991,9 +994,9 @@ namespace IxroTia.Utilites
       /// <returns>Value</returns>
       public static T InterLockedDeserialize<T>( string fileName, out string[] unknownNodes, string mutexName )
       {
-         // FileMode.Open throws if the file is missing. The stream is opened before the mutex is
-         // taken.
-         return InterLockedDeserialize<T>(new FileStream(fileName, FileMode.Open), out unknownNodes, mutexName);
+         // FileMode.Open throws if the file is missing. The stream is opened for reading only,
+         // before the mutex is taken.
+         return InterLockedDeserialize<T>(new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read), out unknownNodes, mutexName);
       }
 
       /// <summary>
@@ -1188,9 +1191,8 @@ namespace IxroTia.Utilites
                   // ToArray reads every property before any element is written.
                   foreach ( var pair in pairs.ToArray() )
                   {
-                     // A null property value throws here; the catch below then logs it and returns
-                     // whatever was written to sb.
-                     writer.WriteElementString(pair.name, pair.value.ToString());
+                     // A null property value is written as an empty element.
+                     writer.WriteElementString(pair.name, Convert.ToString(pair.value));
                   }
                   writer.WriteEndElement();
 

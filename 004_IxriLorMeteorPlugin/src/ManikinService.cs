@@ -143,11 +143,11 @@ namespace IxriLor.MeteorPlugin
         public void PrepareToClose()
         {
             Log.Info(this, "prepare to close");
-            // The wait handle is disposed before the abort. A wait already in progress may then
-            // throw, and the loop's catch logs it before the abort ends the thread.
-            this._shutDownEvent.Dispose();
-            this._updateThread.Abort();
-            this._updateThread.Join(1000);
+            // Signalling the wait handle lets the loop flush what is queued and end; the thread is
+            // aborted only when that takes longer than a second.
+            ((EventWaitHandle)this._shutDownEvent).Set();
+            if (!this._updateThread.Join(1000))
+                this._updateThread.Abort();
         }
 
         /// <summary>
@@ -621,7 +621,18 @@ namespace IxriLor.MeteorPlugin
                 if (!_uploadedDataFiles)
                 {
                     this._manikin.GetParameter("SAPS_debriefFilesLocked").ObjectValue = true;
-                    var fileBytes = this._manikin.GetFilesInDirectory("{Session}", true);
+                    IEnumerable<string> fileBytes;
+                    try
+                    {
+                        fileBytes = this._manikin.GetFilesInDirectory("{Session}", true);
+                    }
+                    catch (Exception exc)
+                    {
+                        // The files are unlocked again, and a later trigger tries once more.
+                        Log.Error(this, "Error listing the session files.", exc);
+                        this._manikin.GetParameter("SAPS_debriefFilesLocked").ObjectValue = false;
+                        return;
+                    }
                     // The flag is set before the first await, so a second trigger during the
                     // upload does not start another one.
                     _uploadedDataFiles = true;
@@ -820,6 +831,7 @@ namespace IxriLor.MeteorPlugin
                     {
 						//Sometimes debrief will automatically start without SimCapture notifying the manikin about a scenario 
 						//As a result, the manikin's SAPS_debriefLaunch event will be triggered and the pause event will be used instead 
+                        pauseEventParam.ValueChanged -= PauseEventChanged;
                         pauseEventParam.ValueChanged += PauseEventChanged;
                         // Pausing here keeps the scenario held while the capture-node dialog is
                         // open. The start event is triggered again once the dialog is done.
@@ -1031,7 +1043,7 @@ namespace IxriLor.MeteorPlugin
             }
             catch (Exception ex)
             {
-                Console.WriteLine(ex);
+                Log.Error(this, ex, "Error handling parameter {0}.", parameter.Name);
             }
         }
 

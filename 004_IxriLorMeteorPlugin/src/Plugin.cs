@@ -54,6 +54,10 @@ namespace IxriLor.MeteorPlugin {
             try
             {
                 // Failures are logged, not rethrown, so the host's close sequence still runs.
+                // The shared service keeps no handlers of this closed plug-in.
+                MeteorService.Instance.PropertyChanged -= OnServicePropertyChanged;
+                MeteorService.Instance.CaptureHostInUse -= OnCaptureHostInUse;
+                MeteorService.Instance.CaptureHostInSession -= OnCaptureHostInSession;
                 _manikinService.PrepareToClose();
             }
             catch (Exception exception)

@@ -89,11 +89,13 @@ namespace IxriLor.MeteorPlugin {
 
         public static string GetMachineId() {
             var stringBuilder = new StringBuilder();
-            var managementObjectSearcher = new System.Management.ManagementObjectSearcher("SELECT * FROM Win32_BIOS");
+            using var managementObjectSearcher = new System.Management.ManagementObjectSearcher("SELECT * FROM Win32_BIOS");
+            using var managementObjects = managementObjectSearcher.Get();
 
             // Each BIOS entry adds "Manufacturer:SerialNumber" with no separator between entries;
-            // with no entries the result is empty.
-            foreach (System.Management.ManagementObject managementObject in managementObjectSearcher.Get()) {
+            // with no entries the result is empty. Searcher, results and entries are disposed.
+            foreach (System.Management.ManagementObject managementObject in managementObjects) {
+                using var entry = managementObject;
                 var manufacturerObject = managementObject["Manufacturer"];
                 stringBuilder.Append(Convert.ToString(manufacturerObject));
                 stringBuilder.Append(':');

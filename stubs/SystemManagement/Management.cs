@@ -1,6 +1,7 @@
 // Stand-in for System.Management's WMI query on Mono, whose System.Management has no WMI. It
 // answers "SELECT * FROM Win32_BIOS" from this machine's firmware data: the vendor and serial in
-// /sys/class/dmi/id where present, else /etc/machine-id as the serial number.
+// /sys/class/dmi/id where present, else /etc/machine-id as the serial number. It holds no handles,
+// so Dispose has nothing to release.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -9,7 +10,7 @@ using System.Text.RegularExpressions;
 
 namespace System.Management
 {
-    public class ManagementObject
+    public class ManagementObject : IDisposable
     {
         private readonly Dictionary<string, object> _properties;
 
@@ -20,6 +21,8 @@ namespace System.Management
 
         public object this[string propertyName] =>
             _properties.TryGetValue(propertyName, out var value) ? value : throw new ManagementException("Not found: " + propertyName);
+
+        public void Dispose() { }
     }
 
     public class ManagementException : Exception
@@ -27,7 +30,7 @@ namespace System.Management
         public ManagementException(string message) : base(message) { }
     }
 
-    public class ManagementObjectCollection : IEnumerable
+    public class ManagementObjectCollection : IEnumerable, IDisposable
     {
         private readonly List<ManagementObject> _objects;
 
@@ -37,9 +40,11 @@ namespace System.Management
         }
 
         public IEnumerator GetEnumerator() => _objects.GetEnumerator();
+
+        public void Dispose() { }
     }
 
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
         private readonly string _query;
 
@@ -76,5 +81,7 @@ namespace System.Management
                 return null;
             }
         }
+
+        public void Dispose() { }
     }
 }

@@ -257,6 +257,7 @@ namespace IxriLor.MeteorPlugin.Util
 
         public static void Debug(object source, Exception ex, string pattern, params object[] args)
         {
+            SafeInitialize();
             LogImpl(source, DEBUG, ex, pattern, args);
         }
 
@@ -379,6 +380,7 @@ namespace IxriLor.MeteorPlugin.Util
 
         public static void Info(object source, Exception ex, string pattern, params object[] args)
         {
+            SafeInitialize();
             LogImpl(source, INFO, ex, pattern, args);
         }
 
@@ -420,6 +422,7 @@ namespace IxriLor.MeteorPlugin.Util
 
         public static void Notify(object source, Exception ex, string pattern, params object[] args)
         {
+            SafeInitialize();
             LogImpl(source, "NOTIFY", ex, NotifyPrefix + pattern, args);
         }
 
@@ -454,6 +457,7 @@ namespace IxriLor.MeteorPlugin.Util
 
         public static void Warn(object source, Exception ex, string pattern, params object[] args)
         {
+            SafeInitialize();
             LogImpl(source, WARNING, ex, pattern, args);
         }
 
@@ -716,7 +720,7 @@ namespace IxriLor.MeteorPlugin.Util
                 LogOnceEntry entry;
                 if (!_logOnce.TryGetValue(key, out entry))
                 {
-                    _logOnce[key] = new LogOnceEntry {LastReported = DateTime.Now, ReportedCount = 1};
+                    _logOnce[key] = new LogOnceEntry {LastReported = DateTime.Now, ReportedCount = 0};
                     return true;
                 }
                 // int.MinValue is the marker the overload without expireSeconds passes in, meaning
@@ -946,7 +950,7 @@ namespace IxriLor.MeteorPlugin.Util
 
 
                     var sb = new StringBuilder(1024);
-                    sb.AppendLine("3 x " + list[0].GetType().FullName);
+                    sb.AppendLine(list.Count + " x " + list[0].GetType().FullName);
                     foreach (var i in list)
                         sb.AppendLine("  " + i);
                     return sb.ToString();

@@ -45,6 +45,8 @@ namespace IxriLor.MeteorPlugin.Util
             // Continuation of the previous property
             if (line.StartsWith("="))
             {
+              // The continuation of a commented-out property is left out with it.
+              if (builder.Length == 0) continue;
 
               // Special case to found string only of '=' character
               // Add a new line and continue to next line

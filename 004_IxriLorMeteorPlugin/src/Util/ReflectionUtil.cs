@@ -499,6 +499,7 @@ public static class ReflectionUtil
         if (!_loadDllErrorsLogged && errors.Length > 0)
         {
             _loadDllErrorsLogged = true;
+            Log.Error(typeof(ReflectionUtil), errors.ToString());
         }
 
         return collection.ToArray();
@@ -859,8 +860,8 @@ public static class ReflectionUtil
         {
             // A null value converts to null for reference types but fails for value types, which
             // is logged and the property left unchanged. The source type must implement
-            // IConvertible unless it already matches.
-            converted = Convert.ChangeType(value, property.PropertyType);
+            // IConvertible unless it already matches; a nullable property takes its underlying type.
+            converted = Convert.ChangeType(value, Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType);
         }
         catch (Exception ex)
         {
