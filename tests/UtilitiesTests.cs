@@ -96,6 +96,16 @@ namespace Tests
         }
 
         [Fact]
+        public void U2_ConfigurationProxyReadsSectionsFromTheAssignedFile()
+        {
+            var path = Path.Combine(NewFolder(), "app.config");
+            File.WriteAllText(path, "<?xml version=\"1.0\"?><configuration><appSettings><add key=\"Mode\" value=\"fast\"/></appSettings></configuration>");
+            ConfigurationProxy.Configuration = System.Configuration.ConfigurationManager.OpenMappedExeConfiguration(
+                new System.Configuration.ExeConfigurationFileMap { ExeConfigFilename = path }, System.Configuration.ConfigurationUserLevel.None);
+            Assert.Equal("fast", ConfigurationProxy.GetNameValueSection("appSettings")?["Mode"]);
+        }
+
+        [Fact]
         public void U2_ConfigInfoTellsCipherFromPlainTextAndCannotDecryptWithoutKey()
         {
             Assert.True(ConfigInfo.IsDecrypted("plain value"));
@@ -143,6 +153,12 @@ namespace Tests
                 Assert.Equal(1.25, XmlUtil.GetAttributeDouble(doc.DocumentElement, "d", 0));
                 Assert.Same(doc.DocumentElement, XmlUtil.GetChildElement(doc, "p"));
                 Assert.Equal(-1, XmlUtil.GetInt32(XmlUtil.GetChildElement(doc.DocumentElement, "n"), -1));
+                var js = new StringBuilder();
+                var writer = new JsEncodeWriter(js);
+                writer.WriteNative(true);
+                writer.WriteNative('a');
+                writer.WriteNative(1.5);
+                Assert.Equal("true'a'1.5", js.ToString());
             }
             finally { Thread.CurrentThread.CurrentCulture = previous; }
         }
@@ -391,6 +407,7 @@ namespace Tests
         {
             Assert.Equal(5, MathUtil.Between(0, 5, 9));
             Assert.Equal(-3, DoubleUtil.ArithmeticRound(-2.5));
+            Assert.Throws<InvalidCastException>(() => MathUtil.FromBase36("ZZZZZZZZZZZZZ"));
             Assert.Equal("00000Z", Log.GetLogCode(35));
             Assert.True(TimeSpanUtil.Between(TimeSpan.FromHours(12), TimeSpan.FromHours(8), TimeSpan.FromHours(17)));
             Assert.Equal(new DateTime(2026, 2, 28), DateTimeUtil.LastDayOfMonth(new DateTime(2026, 2, 10)).Date);
