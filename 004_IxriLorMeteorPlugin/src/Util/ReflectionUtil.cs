@@ -100,15 +100,20 @@ public static class ReflectionUtil
             throw new ArgumentNullException("method");
         }
 
-        object instance;
+        object instance = null;
 
-        try
+        // An instance is created only for an instance method, so a static class needs none.
+        var m = target.GetMethod(method, new Type[] {});
+        if (m != null && !m.IsStatic)
         {
-            instance = Activator.CreateInstance(target);
-        }
-        catch (Exception ex)
-        {
-            throw new ArgumentException(String.Format("Unable to create an instance of '{0}'.", target.FullName), ex);
+            try
+            {
+                instance = Activator.CreateInstance(target);
+            }
+            catch (Exception ex)
+            {
+                throw new ArgumentException(String.Format("Unable to create an instance of '{0}'.", target.FullName), ex);
+            }
         }
 
         return CallIfExists(target, instance, method, out result);
@@ -949,9 +954,8 @@ public static class ReflectionUtil
 
     public static T GetPropertyValue<T>(Type target, object instance, string propertyName)
     {
-        // Only instance properties are searched, public and non-public; a static property is not
-        // found.
-        PropertyInfo info = target.GetProperty(propertyName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+        // Static and instance properties are searched, public and non-public.
+        PropertyInfo info = target.GetProperty(propertyName, BindingFlags.Static | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 
         if (info == null)
         {
@@ -959,9 +963,9 @@ public static class ReflectionUtil
                                                       propertyName, target.FullName));
         }
 
-        // With no instance, one is created by the parameterless constructor and the property read
-        // from that new object.
-        if (instance == null)
+        // With no instance, one is created by the parameterless constructor for an instance
+        // property and the property read from that new object.
+        if (instance == null && !info.GetGetMethod(true).IsStatic)
         {
             // Try to create an instance of the class.
 
@@ -1002,9 +1006,9 @@ public static class ReflectionUtil
                                                                                         methodName, type), "methodName");
         }
 
-        // Every method of that name is closed over T, so each candidate must be generic with
-        // exactly one type parameter. Arguments are matched against the closed signature.
-        List<MethodInfo> matchingMethods = methods.Where(m => m.Name == methodName && MethodParametersMatchArguments(m.MakeGenericMethod(typeof(T)).GetParameters(), args))
+        // Only generic definitions with exactly one type parameter are closed over T; arguments
+        // are matched against the closed signature.
+        List<MethodInfo> matchingMethods = methods.Where(m => m.Name == methodName && m.IsGenericMethodDefinition && m.GetGenericArguments().Length == 1 && MethodParametersMatchArguments(m.MakeGenericMethod(typeof(T)).GetParameters(), args))
                                                   .Select<MethodInfo, MethodInfo>(m => m.MakeGenericMethod(typeof(T))).ToList();
 
         if (matchingMethods.Count == 0)
