@@ -144,10 +144,11 @@ namespace IxriLor.MeteorPlugin
         {
             Log.Info(this, "prepare to close");
             // Signalling the wait handle lets the loop flush what is queued and end; the thread is
-            // aborted only when that takes longer than a second.
+            // aborted only when that takes longer than a second. The handle is released last.
             ((EventWaitHandle)this._shutDownEvent).Set();
             if (!this._updateThread.Join(1000))
                 this._updateThread.Abort();
+            this._shutDownEvent.Dispose();
         }
 
         /// <summary>
