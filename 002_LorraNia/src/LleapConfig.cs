@@ -403,8 +403,7 @@ namespace LorraNia
         /// </summary>
         public string[][] RelatedParameters
         {
-            // The null-forgiving operator has no effect, since the static default is always set.
-            get => _relatedParameters ?? RelatedParametersDefault!;
+            get => _relatedParameters ?? RelatedParametersDefault;
             set => _relatedParameters = value;
         }
 

@@ -5,7 +5,7 @@ namespace LorraNia
 {
     public class NotifiableLleapStrings : LleapStrings, INotifyPropertyChanged
     {
-        public new event PropertyChangedEventHandler PropertyChanged;
+        public event PropertyChangedEventHandler PropertyChanged;
 
         public void BroadcastPropertiesChanged(IEnumerable<string> propertyNames) {
             // Copying the delegate first keeps a handler removed after the null check from causing
