@@ -114,9 +114,8 @@ namespace MeteorClient
 
             // Only HttpOperationException carries a response status. Any other status code not
             // matched below falls through to the generic ClientException at the end.
-            if (ex is HttpOperationException)
+            if (ex is HttpOperationException exception)
             {
-                var exception = (HttpOperationException)ex;
                 if (exception.Response.StatusCode == System.Net.HttpStatusCode.Unauthorized)
                 {
                     throw new ClientUnauthorizedException(api ?? "", ex);

@@ -7,17 +7,17 @@ namespace MeteorClient.JsonModels
     /// Key is required; default and private are JSON keywords mapped to C# names that avoid the
     /// reserved words.
     /// </summary>
-    public class Model7
+    public class ConfigOption
     {
         /// <summary>
-        /// Initializes a new instance of the Model7 class.
+        /// Initializes a new instance of the ConfigOption class.
         /// </summary>
-        public Model7() { }
+        public ConfigOption() { }
 
         /// <summary>
-        /// Initializes a new instance of the Model7 class.
+        /// Initializes a new instance of the ConfigOption class.
         /// </summary>
-        public Model7(string key, string defaultProperty = default(string), double? sort = default(double?), bool? privateProperty = default(bool?))
+        public ConfigOption(string key, string defaultProperty = default(string), double? sort = default(double?), bool? privateProperty = default(bool?))
         {
             Key = key;
             DefaultProperty = defaultProperty;

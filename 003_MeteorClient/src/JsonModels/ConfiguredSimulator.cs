@@ -18,7 +18,7 @@ namespace MeteorClient.JsonModels
         /// active is a non-nullable bool, so a missing JSON value becomes false rather than failing
         /// validation.
         /// </summary>
-        public ConfiguredSimulator(string simulatorId, string clientId, string simulatorExternalId, string name, bool active, IList<Model7> configOptions = default(IList<Model7>), SimulatorModel simulatorModel = default(SimulatorModel))
+        public ConfiguredSimulator(string simulatorId, string clientId, string simulatorExternalId, string name, bool active, IList<ConfigOption> configOptions = default(IList<ConfigOption>), SimulatorModel simulatorModel = default(SimulatorModel))
         {
             SimulatorId = simulatorId;
             ClientId = clientId;
@@ -42,7 +42,7 @@ namespace MeteorClient.JsonModels
         public string Name { get; set; }
 
         [JsonProperty(PropertyName = "configOptions")]
-        public IList<Model7> ConfigOptions { get; set; }
+        public IList<ConfigOption> ConfigOptions { get; set; }
 
         [JsonProperty(PropertyName = "active")]
         public bool Active { get; set; }
