@@ -63,7 +63,7 @@ namespace IxriLor.MeteorPlugin
         private IDictionary<string, IList<ParsedParameter>> _relatedStats;
 
         private volatile bool _running = true;
-        private readonly WaitHandle _shutDownEvent = new ManualResetEvent(false);
+        private readonly ManualResetEvent _shutDownEvent = new ManualResetEvent(false);
         private readonly Thread _updateThread;
         private readonly IDictionary<string, string> _friendlyParameterNameMap = new Dictionary<string, string>(409);
         private static readonly Regex LaerdalPrefixToRemove = new Regex(@"^Laerdal\.[a-zA-Z]+\.");
@@ -145,7 +145,7 @@ namespace IxriLor.MeteorPlugin
             Log.Info(this, "prepare to close");
             // Signalling the wait handle lets the loop flush what is queued and end; the thread is
             // aborted only when that takes longer than a second. The handle is released last.
-            ((EventWaitHandle)this._shutDownEvent).Set();
+            this._shutDownEvent.Set();
             if (!this._updateThread.Join(1000))
                 this._updateThread.Abort();
             this._shutDownEvent.Dispose();
@@ -406,7 +406,7 @@ namespace IxriLor.MeteorPlugin
                 this._pendingStatUpdates.Clear();
             }
 
-            var values = statUpdates.Values.SelectMany(s1 => s1.Values, (s1, s2) => s2).ToList();
+            var values = statUpdates.Values.SelectMany(bucket => bucket.Values).ToList();
             if (Log.IsVerboseEnabled())
             {
                 Log.Verbose(this, "Saving session stats: {0}", StringUtil.FoldToDelimitedList(values.Select(sv => String.Format("{0:hh:mm:ss.ff} {1} ({2}) {3}: {4:0.0}", sv.ClockTime, sv.PatientSeconds, sv.RawPatientSeconds, sv.Name, sv.Value)), "; "));
@@ -510,7 +510,7 @@ namespace IxriLor.MeteorPlugin
                                     ClockTime = clockTime.AddSeconds(-1),
                                     PatientSeconds = recordingSeconds - 1,
                                     RawPatientSeconds = patientTime - 1,
-                                    Value = Convert.ToDouble(lastValue.Value) // last statValue.Value
+                                    Value = lastValue.Value
                                 };
                             }
                         }
@@ -715,8 +715,8 @@ namespace IxriLor.MeteorPlugin
         private void OnEventCountUpdatedChange(object sender, PropertyChangedEventArgs e)
         {
             Log.Debug(this, "Event count changed " +  e.PropertyName);
-            var paraam = sender as IParameter;
-            if (paraam == null)
+            var parameter = sender as IParameter;
+            if (parameter == null)
             {
                 return;
             }
@@ -727,7 +727,7 @@ namespace IxriLor.MeteorPlugin
                 return;
             }
 
-            var eventId = paraam.ObjectValue as string;
+            var eventId = parameter.ObjectValue as string;
             if (eventId == null)
             {
                 Log.Verbose(this, "Event count updated but no eventId included.");
@@ -744,7 +744,7 @@ namespace IxriLor.MeteorPlugin
                 robotLabel = robotLabel + " " + string.Join(", ", eventInfos[0].Values);
             }
 
-            Log.Verbose(this, "Event count updated changed Recording {0} Patient {1} {2} = {3}", recordingSeconds, this.PatientTime, robotLabel, paraam.ObjectValue);
+            Log.Verbose(this, "Event count updated changed Recording {0} Patient {1} {2} = {3}", recordingSeconds, this.PatientTime, robotLabel, parameter.ObjectValue);
 
             lock (this._pendingEventLock)
             {
@@ -812,7 +812,7 @@ namespace IxriLor.MeteorPlugin
             }
 
             // Event parameters are handled only when the debrief system is SimCapture.
-            if ((String)this._debriefType.Value != "SimCapture")
+            if (this._debriefType.Value != "SimCapture")
             {
                 return;
             }
@@ -922,8 +922,7 @@ namespace IxriLor.MeteorPlugin
                 // unpaused at this second.
                 if (parameter.Name == LorraNia.LleapConfig.PauseSimulationParameterName)
                 {
-                    bool isFalse = false;
-                    if (isFalse.Equals(value))
+                    if (false.Equals(value))
                     {
                         MeteorService.Instance.UnpauseSimulation(patTime);
                     }
@@ -953,9 +952,7 @@ namespace IxriLor.MeteorPlugin
                 {
                     case VariantType.Void:
                     case VariantType.Boolean:
-                        bool isTrue = true;
-                        var b = isTrue.Equals(value);
-                        robotLabel = b
+                        robotLabel = true.Equals(value)
                             ? LorraNia.SR.Lleap.ParamBoolTruePattern(robotLabel)
                             : LorraNia.SR.Lleap.ParamBoolFalsePattern(robotLabel);
                         break;
@@ -963,8 +960,8 @@ namespace IxriLor.MeteorPlugin
                         robotLabel = LorraNia.SR.Lleap.ParamIntPattern(robotLabel, value);
                         break;
                     case VariantType.Double:
-                        var i = (double)Convert.ToDouble(value);
-                        robotLabel = LorraNia.SR.Lleap.ParamIntPattern(robotLabel, i.ToString("0.0###"));
+                        var number = Convert.ToDouble(value);
+                        robotLabel = LorraNia.SR.Lleap.ParamIntPattern(robotLabel, number.ToString("0.0###"));
                         break;
                     case VariantType.String:
                     case VariantType.StringArray:
@@ -989,8 +986,7 @@ namespace IxriLor.MeteorPlugin
                 // skips the stop path below.
                 if (isLogoutParameter)
                 {
-                    var isResumed = true;
-                    if (isResumed.Equals(parameter.ObjectValue))
+                    if (true.Equals(parameter.ObjectValue))
                     {
                         if (this._sendAllStatsTimer != null)
                         {
@@ -1012,8 +1008,7 @@ namespace IxriLor.MeteorPlugin
                     //in the case of pause
                     if (isLogoutParameter)
                     {
-                        var isPause = false;
-                        if (isPause.Equals(parameter.ObjectValue))
+                        if (false.Equals(parameter.ObjectValue))
                         {
                             await MeteorService.Instance.AddAnnotation("-- Pause");
                             return;
