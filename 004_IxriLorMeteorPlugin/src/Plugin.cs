@@ -84,7 +84,7 @@ namespace IxriLor.MeteorPlugin {
             _pluginContainer.SelectView(SimViews.SelectCaptureNode);
         }
 
-        public void GotToConnectedView()
+        public void GoToConnectedView()
         {
             _pluginContainer.SelectView(SimViews.Connected);
         }

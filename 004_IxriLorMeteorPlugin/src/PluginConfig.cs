@@ -111,11 +111,11 @@ namespace IxriLor.MeteorPlugin {
         /// 16 bytes exactly.
         /// </summary>
         public static Guid GetDeterministicGuid(string input) {
-            var impliMd5 = new MD5CryptoServiceProvider();
+            var md5 = new MD5CryptoServiceProvider();
             // Encoding.Default is the system code page, so non-ASCII input may hash differently on
             // machines with other code pages.
             var inputBytes = Encoding.Default.GetBytes(input);
-            return new Guid(impliMd5.ComputeHash(inputBytes));
+            return new Guid(md5.ComputeHash(inputBytes));
         }
     }
 }

@@ -49,7 +49,7 @@ namespace IxriLor.MeteorPlugin
             try
             {
                 // All events go into one <events> document, which is sent as a single request.
-                string events_xml;
+                string eventsXml;
                 using (var ms = new StringWriter())
                 {
                     using (var xmlWriter = new XmlTextWriter(ms) { Formatting = Formatting.Indented })
@@ -73,10 +73,10 @@ namespace IxriLor.MeteorPlugin
                         xmlWriter.WriteEndElement();
 
                         // The XML is taken as a string while the writer is still open.
-                        events_xml = ms.ToString();
+                        eventsXml = ms.ToString();
                     }
                 }
-                ProcessRequest(events_xml);
+                ProcessRequest(eventsXml);
             }
             catch (Exception exc)
             {

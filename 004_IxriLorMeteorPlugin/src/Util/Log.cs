@@ -894,22 +894,22 @@ namespace IxriLor.MeteorPlugin.Util
         {
             if (source == null)
                 return "NULL";
-            var src1 = source as Type;
-            if (src1 != null)
-                return src1.FullName;
-            var src2 = source as Delegate;
-            if (src2 != null)
+            var type = source as Type;
+            if (type != null)
+                return type.FullName;
+            var callback = source as Delegate;
+            if (callback != null)
             {
                 // A delegate whose target is another delegate falls through to the declaring type
                 // instead of recursing into the inner delegate.
-                if (src2.Target != null && !(src2.Target is Delegate))
-                    return GetLoggerName(src2.Target);
-                if (src2.Method != null && src2.Method.DeclaringType != null)
-                    return src2.Method.DeclaringType.FullName;
+                if (callback.Target != null && !(callback.Target is Delegate))
+                    return GetLoggerName(callback.Target);
+                if (callback.Method != null && callback.Method.DeclaringType != null)
+                    return callback.Method.DeclaringType.FullName;
             }
 
-            var src3 = source as string;
-            return src3 ?? source.ToString();
+            var name = source as string;
+            return name ?? source.ToString();
         }
 
         /// <summary>

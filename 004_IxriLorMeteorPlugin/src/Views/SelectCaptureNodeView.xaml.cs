@@ -21,7 +21,7 @@ namespace IxriLor.MeteorPlugin.Views
 
         private void OnSelect(object sender, RoutedEventArgs e)
         {
-            if (MeteorService.Instance.SelectedLocation != null) Plugin.GotToConnectedView();
+            if (MeteorService.Instance.SelectedLocation != null) Plugin.GoToConnectedView();
         }
     }
 }
