@@ -114,19 +114,10 @@ namespace IxroTia.Utilites
         {
             HashSizeValue = 32;
             _crc32Table = null;
-            var tables = _cachedCRC32Tables;
-            var obj = tables;
-            var lockTaken = false;
-            try
+            lock (_cachedCRC32Tables)
             {
-                System.Threading.Monitor.Enter(obj, ref lockTaken);
                 // A miss leaves _crc32Table null, which triggers the build below.
                 _cachedCRC32Tables.TryGetValue(aPolynomial, out _crc32Table);
-            }
-            finally
-            {
-                if (lockTaken)
-                    System.Threading.Monitor.Exit(obj);
             }
 
             // Built outside the lock, so two threads can both build the same table; the last write
@@ -137,17 +128,9 @@ namespace IxroTia.Utilites
 
                 if (cacheTable)
                 {
-                    var tables2 = _cachedCRC32Tables;
-                    var obj2 = tables2; var lockTaken2 = false;
-                    try
+                    lock (_cachedCRC32Tables)
                     {
-                        System.Threading.Monitor.Enter(obj2, ref lockTaken2);
                         _cachedCRC32Tables[aPolynomial] = _crc32Table;
-                    }
-                    finally
-                    {
-                        if (lockTaken2)
-                            System.Threading.Monitor.Exit(obj2);
                     }
                 }
             }
