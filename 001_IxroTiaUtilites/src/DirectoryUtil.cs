@@ -287,12 +287,12 @@ namespace IxroTia.Utilites
                 | AccessControlSections.Access
                 | AccessControlSections.Group);
 
-            var security2 = new DirectorySecurity();
+            var copy = new DirectorySecurity();
             // Round trip through the binary form, so the destination gets an independent copy of
             // the descriptor.
-            security2.SetSecurityDescriptorBinaryForm(security.GetSecurityDescriptorBinaryForm());
+            copy.SetSecurityDescriptorBinaryForm(security.GetSecurityDescriptorBinaryForm());
 
-            Directory.SetAccessControl(destination, security2);
+            Directory.SetAccessControl(destination, copy);
         }
     }
 }

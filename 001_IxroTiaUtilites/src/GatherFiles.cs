@@ -44,10 +44,9 @@ namespace IxroTia.Utilites
 
                 if (!CollectionUtil.IsNullOrEmpty(includePrefixes))
                 {
-                    var fileName = file;
                     // With null or empty prefixes every file qualifies. Only the file name is
                     // tested, ignoring case.
-                    includeFile = includePrefixes.Any(prefix => Path.GetFileName(fileName).StartsWith(prefix, StringComparison.InvariantCultureIgnoreCase));
+                    includeFile = includePrefixes.Any(prefix => Path.GetFileName(file).StartsWith(prefix, StringComparison.InvariantCultureIgnoreCase));
                 }
 
                 // EndsWith here is case-sensitive, so a file ending in ".LOG" does not match

@@ -119,9 +119,8 @@ namespace IxroTia.Utilites
         return;
       }
 
-      if (value is DateTime)
+      if (value is DateTime dateTime)
       {
-        var dateTime = (DateTime) value;
         // A DateTime of Unspecified kind is treated as local time here.
         var utcDateTime = dateTime.ToUniversalTime();
         // JavaScript months are zero-based, so March becomes 2. Milliseconds are dropped.

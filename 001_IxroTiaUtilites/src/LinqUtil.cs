@@ -16,19 +16,18 @@ namespace IxroTia.Utilites
         /// Generates an enumerable of all possible combinations of the elements selected
         /// from among the given sets. The count of the result = pdt(count(x) for x in sets).
         /// </summary>
-        private static IEnumerable<IEnumerable<T>> CartesianProduct<T>(List<T> accumualtedSpaceElements, List<IEnumerable<T>> remainingSpaces)
+        private static IEnumerable<IEnumerable<T>> CartesianProduct<T>(List<T> accumulatedSpaceElements, List<IEnumerable<T>> remainingSpaces)
         {
             if (remainingSpaces.Count > 0)
             {
                 IEnumerable<T> currentSpace = remainingSpaces[0];
                 List<IEnumerable<T>> tempRemainingSpaces = remainingSpaces.GetRange(1, remainingSpaces.Count - 1);
-                List<T> tempAccSpaceElements = accumualtedSpaceElements;
                 foreach (T element in currentSpace)
                 {
                     // A new list per element keeps yielded combinations from sharing one buffer,
                     // so a combination the caller holds stays unchanged after the next is
                     // produced.
-                    List<T> tempAccumulatedElements = new List<T>(tempAccSpaceElements){element};
+                    List<T> tempAccumulatedElements = new List<T>(accumulatedSpaceElements){element};
                     // Results reach the caller in order: every element of the first set is paired
                     // with every combination of the later sets before the next element of the
                     // first set is taken.
@@ -42,7 +41,7 @@ namespace IxroTia.Utilites
             {
                 // With no sets given, exactly one empty combination is yielded. If any set is
                 // empty, nothing is yielded at all.
-                yield return accumualtedSpaceElements;
+                yield return accumulatedSpaceElements;
             }
         }
 

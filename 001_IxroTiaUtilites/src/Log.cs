@@ -1735,8 +1735,8 @@ namespace IxroTia.Utilites
             // string is used as given, and any other object uses its ToString().
             if (source == null)
                 return typeof (Log).FullName;
-            if (source is Type)
-                return ((Type) source).FullName;
+            if (source is Type type)
+                return type.FullName;
             var s = source as string;
             if (s != null)
                 return s;

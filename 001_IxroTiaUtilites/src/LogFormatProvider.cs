@@ -19,8 +19,8 @@ namespace IxroTia.Utilites
 
         public string Format(string format, object arg, IFormatProvider formatProvider)
         {
-            if (arg is IFormattable)
-                return ((IFormattable)arg).ToString(format, CultureInfo.InvariantCulture);
+            if (arg is IFormattable formattable)
+                return formattable.ToString(format, CultureInfo.InvariantCulture);
 
             if (arg != null)
                 return arg.ToString();

@@ -91,11 +91,11 @@ namespace IxroTia.Utilites
                 if (_runables == null) return;
                 foreach (IRunAtStartup r in _runables)
                 {
-                    if (r is IDisposable)
+                    if (r is IDisposable disposable)
                     {
                         try
                         {
-                            ((IDisposable)r).Dispose();
+                            disposable.Dispose();
                             Log.Info(typeof(RunAtStartupHelper), string.Format("Disposed {0}", r));
                         }
                         catch (Exception ex)

@@ -835,14 +835,14 @@ namespace IxroTia.Utilites
 
          // Names are compared by reference against the document's name table. A name that was
          // never added cannot match any child, so null comes back at once.
-         string interned_name = (parent as XmlDocument ?? parent.OwnerDocument).NameTable.Get(elementName);
-         if ( interned_name == null ) return null;
+         string internedName = (parent as XmlDocument ?? parent.OwnerDocument).NameTable.Get(elementName);
+         if ( internedName == null ) return null;
 
          foreach ( XmlNode node in parent )
          {
             // Only the first child with this name is checked; if it is not an element, the result
             // is null even when a later element matches.
-            if ( (object)interned_name == (object)node.Name )
+            if ( (object)internedName == (object)node.Name )
             {
                return node as XmlElement;
             }
