@@ -132,9 +132,9 @@ namespace IxroTia.Utilites
       if (!value.GetType().IsPrimitive)
         throw new ArgumentException("WriteNative doesn't support " + value.GetType().FullName + " instances.");
 
-      if (value is bool)
+      if (value is bool boolean)
       {
-        WriteUnsafe((bool) value ? "true" : "false");
+        WriteUnsafe(boolean ? "true" : "false");
         return;
       }
       if (value is char)

@@ -2074,7 +2074,7 @@ namespace IxroTia.Utilites
         /// <returns></returns>
         public static string Properties(string text)
         {
-            return Properties((object)text, false);
+            return Properties(text, false);
         }
 
         public static string Properties<T>(IEnumerable<T> enumerable)
@@ -2372,7 +2372,7 @@ namespace IxroTia.Utilites
                 _stopwatch.Stop();
                 // Elapsed milliseconds are shown as seconds with one decimal; 1530 ms prints as
                 // "1.5".
-                Verbose(_source, "Finished {0}: {1} in {2:0.0} seconds", _key, _message, ((double)_stopwatch.ElapsedMilliseconds/1000.0));
+                Verbose(_source, "Finished {0}: {1} in {2:0.0} seconds", _key, _message, _stopwatch.ElapsedMilliseconds / 1000.0);
             }
         }
 

@@ -293,11 +293,11 @@ namespace IxroTia.Utilites
                     // convert the digit to its value
                     int value;
                     if (digit >= '0' && digit <= '9') // '0' through '9'
-                        value = (int)(digit - '0');
+                        value = digit - '0';
                     else if (digit >= 'A' && digit <= 'Z') // 'A' through 'Z'
-                        value = (int)(digit - 'A') + 10;
+                        value = digit - 'A' + 10;
                     else if (digit >= 'a' && digit <= 'z') // 'a' through 'z'
-                        value = (int)(digit - 'a') + 10;
+                        value = digit - 'a' + 10;
                     else
                         throw new InvalidCastException($"Can not convert {base36} to ulong since {digit} is not a valid Base36 digit.");
 

@@ -198,11 +198,11 @@ namespace IxroTia.Utilites
                 return true;
             // The type tests run on the boxed runtime type, so a boxed long or float is never
             // checked against a sentinel.
-            if (o is int && IsNull((int)o))
+            if (o is int i && IsNull(i))
                 return true;
-            if (o is double && IsNull((double)o))
+            if (o is double d && IsNull(d))
                 return true;
-            if (o is DateTime && ((DateTime)o) == DateTime)
+            if (o is DateTime date && date == DateTime)
                 return true;
             return false;
         }
