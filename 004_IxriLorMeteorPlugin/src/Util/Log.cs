@@ -1050,7 +1050,7 @@ namespace IxriLor.MeteorPlugin.Util
 
         public static string Properties(string text)
         {
-            return Properties((object) text, false);
+            return Properties(text, false);
         }
         /// <summary>
         /// Get text showing value objects.
